@@ -1,0 +1,9 @@
+namespace BribeRen
+{
+    public enum InfoPage
+    {
+        TermsOfUse,
+        PrivacyNote,
+        Imprint
+    }
+}

@@ -1,0 +1,60 @@
+using Newtonsoft.Json.Linq;
+using SQLite;
+using System.Collections.Generic;
+
+namespace BribeRen.Model
+{
+    public abstract class Entity
+    {
+        [PrimaryKey]
+        public long Id { get; set; }
+
+        public static T Parse<T>(Dictionary<string, dynamic> jsonDict) where T : Entity
+        {
+            if(typeof(T) == typeof(Producer))
+            {
+                return Producer.Parse(jsonDict) as T;
+            }
+            else if(typeof(T) == typeof(Product))
+            {
+                return Product.Parse(jsonDict) as T;
+            }
+            else if (typeof(T) == typeof(Category))
+            {
+                return Category.Parse(jsonDict) as T;
+            }
+            else if (typeof(T) == typeof(Item))
+            {
+                return Item.Parse(jsonDict) as T;
+            }
+            else if (typeof(T) == typeof(Asset))
+            {
+                return Asset.Parse(jsonDict) as T;
+            }
+            else if (typeof(T) == typeof(Remark))
+            {
+                return Remark.Parse(jsonDict) as T;
+            }
+
+            return null;
+        }
+
+        public static IEnumerable<T> ParseToEnumerable<T>(dynamic jsonList) where T : Entity
+        {
+            foreach (dynamic jsonProducer in Json.Enumerate(jsonList))
+            {
+                yield return Parse<T>(jsonProducer);
+            }
+        }
+
+        public static List<T> ParseToList<T>(dynamic jsonList) where T : Entity
+        {
+            List<T> list = new List<T>();
+            foreach (dynamic jsonProducer in ParseToEnumerable<T>(jsonList))
+            {
+                list.Add(jsonProducer);
+            }
+            return list;
+        }
+    }
+}

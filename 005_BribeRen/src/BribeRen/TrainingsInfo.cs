@@ -1,0 +1,8 @@
+namespace BribeRen
+{
+    public struct News
+    {
+        public int id;
+        public string dateString;
+    }
+}

@@ -1,0 +1,50 @@
+using System.Windows;
+using System.Windows.Input;
+using BribeRen;
+using BribeRen.Model;
+using BribeRen.Shared;
+
+namespace BribeRen.UI
+{
+    using System.Windows.Controls;
+    public partial class SearchResultItem : UserControl
+    {
+        string _title = null;
+        public string Title {
+            get {
+                return _title; 
+            }
+            set {
+                   _title = value;
+                   titleLabel.Content = value.DoubleUnderscores();
+            }
+        }
+
+        public System.Windows.Media.ImageSource Icon {
+            get { return icon.Source; } set { icon.Source = value; }
+        }
+
+        public string FilePath { get; set; }
+        public Entity Entity { get; set; }
+        public SearchResultItem()
+        {
+            InitializeComponent();
+            titleLabel.Foreground = Colors.textColorSecondary.ToSolidColorBrush();
+            titleLabel.FontSize = Dimensions.GeneralTextFontSize;
+
+            this.MouseDown += delegate(object sender, MouseButtonEventArgs args)
+            {
+                Database.TrackShow(this.Entity);
+
+                if (!string.IsNullOrWhiteSpace(this.FilePath) && new System.IO.FileInfo(FilePath).Exists)
+                {
+                    MainWindow.Instance.NavigateToFile(FilePath);
+                }
+                else if (this.Entity is Asset)
+                {
+                    MainWindow.Instance.RequestDynamicFile(this.Entity as Asset);
+                }
+            };           
+        }
+    }
+}

@@ -1,0 +1,35 @@
+using System;
+using System.Collections.Generic;
+using Util;
+
+namespace BribeRen.Model
+{
+    public class Product : Page
+    {
+        public long ParentCategoryId { get; set; }
+
+        public bool AdditionalContent { get; set; }
+
+        public string ImageReference { get; set; }
+
+        public string Guid { get; set; }
+
+        public static Product Parse(Dictionary<string, object> jsonDict)
+        {
+            var item = new Product()
+            {
+                Id = (long) jsonDict.GetOrDefault("id", 0),
+                Title = jsonDict.GetOrDefault("title", string.Empty),
+                NormalizedName = jsonDict.GetOrDefault("normalized_name", string.Empty),
+                FileReference = jsonDict.GetOrDefault("file_reference", string.Empty),
+                Tags = jsonDict.GetOrDefault("tags", string.Empty),
+                ParentCategoryId = jsonDict.GetOrDefault("product_category_id", 0),
+                AdditionalContent = jsonDict.GetOrDefault("additional_content", false),
+                ImageReference = jsonDict.GetOrDefault("image_reference", string.Empty),
+                Guid = jsonDict.GetOrDefault("guid", string.Empty),
+            };
+            return item;
+
+        }
+    }
+}
