@@ -31,5 +31,13 @@ namespace BribeRen {
         public virtual double GeneralTextFontSize {
             get { return 16 * FontSizeFactor; }
         }
+
+        public virtual double BreadCrumbFontSize {
+            get { return 18 * FontSizeFactor; }
+        }
+
+        public virtual double LocalContentItemFontSize {
+            get { return 14 * FontSizeFactor; }
+        }
 	}
 }

@@ -2,7 +2,7 @@ using System;
 using System.Security.Cryptography;
 using System.IO;
 using System.Text;
-using Prinotor.BribeRen;
+using BribeRen;
 
 namespace Prinotor.Expertensystem
 {
@@ -166,14 +166,14 @@ namespace Prinotor.Expertensystem
             return encrypted;
         }
 
-        internal static string sharedKeyBase = ((Keys)Prinotor.BribeRen.Shared.Keys).ExpertensystemSharedSecretKey;
+        internal static string sharedKeyBase = ((Keys)BribeRen.Shared.Keys).ExpertensystemSharedSecretKey;
         private static ExpertCryptography instance = null;
         private string email;
         private byte[] key;
         private byte[] iv;
     }
 
-    public abstract class Keys : Prinotor.BribeRen.Keys
+    public abstract class Keys : BribeRen.Keys
     {
         public abstract string ExpertensystemSharedSecretKey { get; }
     }

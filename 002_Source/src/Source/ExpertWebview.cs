@@ -1,5 +1,5 @@
 using Awesomium.Core;
-using Prinotor.BribeRen;
+using BribeRen;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -28,7 +28,7 @@ namespace Prinotor.Expertensystem
         {
             ProcessCreated += delegate(object sender, WebViewEventArgs e)
             {
-                var myglobal = Core.CreateGlobalJavascriptObject("ExpertSystem");
+                var myglobal = CreateGlobalJavascriptObject("ExpertSystem");
 
                 myglobal.Bind("decryptDataArray", BindingTarget.Object, false, decryptDataArray);
                 myglobal.Bind("isLocalExpertSystem", BindingTarget.Object, false, isLocalExpertSystem);

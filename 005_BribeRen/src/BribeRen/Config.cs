@@ -192,6 +192,15 @@ namespace BribeRen {
             get { return null; }
         }
 
+        // Attachments above this size get a warning: mail servers often refuse bigger mails.
+        public virtual long AssetMailListAttachmentSizeThreshold {
+            get { return 10 * 1024 * 1024; }
+        }
+
+        public virtual string AssetMailListAttachmentSizeThresholdHuman {
+            get { return "10 MB"; }
+        }
+
         public virtual bool ClientUpdateEnabled {
             get { return true; }
         }
@@ -258,6 +267,10 @@ namespace BribeRen {
 
         public virtual string DataExpertSystemFolderPath {
             get { return Path.Combine(WebPagesFolderPath, DataExpertSystemFolderName); }
+        }
+
+        public virtual string AssetMailAttachmentsFolderPath {
+            get { return Path.Combine(UserFolderPath, "asset_mail_attachments"); }
         }
 
         public virtual string CredentialsFilePath {

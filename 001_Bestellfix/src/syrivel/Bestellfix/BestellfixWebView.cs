@@ -9,7 +9,6 @@ using Newtonsoft.Json;
 using BribeRen;
 using BribeRen.UI;
 using Util;
-using BribeRen.Shared;
 
 
 namespace Prinotor.Bestellfix
@@ -26,7 +25,7 @@ namespace Prinotor.Bestellfix
         {
             get
             {
-                string path =Path.Combine(Config.HtmlBestellfixFolderPath, "index.html");
+                string path =Path.Combine(Shared.Config.HtmlBestellfixFolderPath, "index.html");
                 FileInfo file = new FileInfo(path);
                 if (!file.Exists)
                 {
@@ -157,6 +156,14 @@ namespace Prinotor.Bestellfix
             return success;
         }
 
+        // The VIP number comes with the authenticated user's data; "" when it has none.
+        JSValue getVipNumber(object sender, JavascriptMethodEventArgs e){
+
+            var authenticatedUser = BribeRen.Json.Deserialize<Newtonsoft.Json.Linq.JObject>(DatabaseAdapter.getAuthenticateUser());
+            string vipNumber = authenticatedUser == null ? null : (string)authenticatedUser["VipNummer"];
+            return (JSValue)(vipNumber ?? "");
+        }
+
         JSValue getUUID(object sender, JavascriptMethodEventArgs e){
 
             return (JSValue)Device.GenerateFingerPrint().ToMD5();
@@ -165,7 +172,7 @@ namespace Prinotor.Bestellfix
 
         JSValue getNativDataPath(object sender, JavascriptMethodEventArgs e){
 
-            return (JSValue)Config.DataBestellfixFolderPath;
+            return (JSValue)Shared.Config.DataBestellfixFolderPath;
         }
 
         JSValue getAppConfiguration(object sender, JavascriptMethodEventArgs e){

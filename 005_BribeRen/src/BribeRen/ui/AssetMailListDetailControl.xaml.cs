@@ -1,5 +1,4 @@
 using BribeRen.Model;
-using Shared;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -86,7 +85,7 @@ namespace BribeRen.UI
 
         void addAttachmentSize(MailAttachment assetMailListAttachment)
         {
-            var path = Path.Combine(Config.HtmlFolderPath, assetMailListAttachment.AssetFileReference);
+            var path = Path.Combine(Shared.Config.HtmlFolderPath, assetMailListAttachment.AssetFileReference);
             var fileInfo = new FileInfo(path);
 
             if (fileInfo.Exists)
@@ -97,7 +96,7 @@ namespace BribeRen.UI
 
         void displayAttachmentSizeWarning()
         {
-            var fileSizeThreshold = Config.AssetMailListAttachmentSizeThreshold;
+            var fileSizeThreshold = Shared.Config.AssetMailListAttachmentSizeThreshold;
 
             if (fileSizeThreshold < assetMailListAttachmentsSize)
             {
@@ -142,7 +141,7 @@ namespace BribeRen.UI
 
         void UpdateListOnAdd(AssetMailListItemControl itemControl, MailAttachment assetMailListAttachment)
         {
-            itemControl.deleteButton.Source = Images.SourceForImageName("trash.png");
+            itemControl.deleteButton.Source = Shared.Images.SourceForImageName("trash.png");
             itemControl.deleteButton.MouseDown += (sender, args) =>
             {
                 args.Handled = true;
@@ -165,7 +164,7 @@ namespace BribeRen.UI
                 var attachment = itemControl.Item as MailAttachment;
                 if (attachment != null)
                 {
-                    var attachmentPath = Path.Combine(FileSystem.DirectoryPathByCreatingDirectoryOnFilesystemIfNeeded(Config.HtmlFolderPath), attachment.AssetFileReference);
+                    var attachmentPath = Path.Combine(FileSystem.DirectoryPathByCreatingDirectoryOnFilesystemIfNeeded(Shared.Config.HtmlFolderPath), attachment.AssetFileReference);
                     var fileInfo = new FileInfo(attachmentPath);
                     if (fileInfo.Exists)
                     {
@@ -203,7 +202,7 @@ namespace BribeRen.UI
 
             ImageBrush backgroundBrush = new ImageBrush();
             Image imageControl = new Image();
-            imageControl.Source = Images.SourceForImageName("bg.png");
+            imageControl.Source = Shared.Images.SourceForImageName("bg.png");
             imageControl.Stretch = Stretch.None;
             imageControl.Margin = new Thickness(0, 0, 0, 0);
             backgroundBrush.ImageSource = imageControl.Source;
@@ -215,7 +214,7 @@ namespace BribeRen.UI
             warningLabel.FontSize = Shared.Dimensions.LocalContentItemFontSize;
             warningLabel.Foreground = ColorToSolidColorBrush.ToSolidColorBrush(Shared.Colors.textColorPrimary);
             
-            warningLabel.Text = string.Format(StringLocalization.Localized("AmlAttachmentSizeWarning"), Config.AssetMailListAttachmentSizeThresholdHuman);
+            warningLabel.Text = string.Format(StringLocalization.Localized("AmlAttachmentSizeWarning"), Shared.Config.AssetMailListAttachmentSizeThresholdHuman);
             warningIcon.Source = Shared.Images.SourceForImageName("btn_info.png");
 
             titleLabel.FontSize = Shared.Dimensions.BreadCrumbFontSize;
@@ -237,7 +236,7 @@ namespace BribeRen.UI
                 rootLabel.TextDecorations.Clear();                
             };
 
-            backButton.Source = Images.SourceForImageName("back_arrow.png");
+            backButton.Source = Shared.Images.SourceForImageName("back_arrow.png");
             backButton.MouseDown += (sender, args) =>
             {
                 NavigateToParent();

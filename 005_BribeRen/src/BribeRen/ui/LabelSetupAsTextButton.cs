@@ -13,5 +13,11 @@ namespace BribeRen.UI
             background.Stretch = Stretch.Fill;
             label.Background = background;
         }
+
+        public static void SetupAsTextButton(this Label label, string text)
+        {
+            label.Content = text;
+            label.SetupAsTextButton();
+        }
     }
 }

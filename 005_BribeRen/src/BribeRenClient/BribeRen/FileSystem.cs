@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Shared;
 using Util;
 
 namespace BribeRen {
@@ -83,6 +82,10 @@ namespace BribeRen {
                     }
                 }
             }
+        }
+
+        public static bool IsDirectory(string path) {
+            return Directory.Exists(path);
         }
 
         internal static void DeleteUserDataDirectoriesWithContent() {

@@ -22,7 +22,7 @@ namespace BribeRen
 				Name = json ["Name"];
 				FilePath = json ["FilePath"];
 			} catch (Exception ex) {
-				ex.WriteLine ();
+				Log.WriteLine (ex);
 			}
 		}
 

@@ -64,7 +64,7 @@ namespace BribeRen
 					GetThread ().CurrentUICulture = new CultureInfo (language);
 				}
 				catch (Exception ex) {
-					ex.WriteLine ();
+					Log.WriteLine (ex);
 				}
 			}
 		}

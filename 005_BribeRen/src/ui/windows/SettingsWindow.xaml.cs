@@ -8,7 +8,6 @@ using BribeRen.Communication;
 using BribeRen.Model;
 using BribeRen.UsageTracking;
 using Util;
-using Util.IO;
 
 namespace BribeRen.UI
 {

@@ -16,6 +16,11 @@ namespace Util
 			return String.IsNullOrWhiteSpace(s);
 		}
 
+		public static bool IsNotNullOrWhiteSpace(this String s)
+		{
+			return !String.IsNullOrWhiteSpace(s);
+		}
+
 		public static String NullIfEmpty(this String s)
 		{
 			return s.IsNullOrEmpty() == false ? s : null;

@@ -5,9 +5,7 @@ using System.IO;
 using System.Windows;
 using Util;
 using BribeRen.Communication.AssetMailList;
-using BribeRen.Controller;
 using BribeRen.Model;
-using BribeRen.Shared;
 
 namespace BribeRen {
    public class CustomLocalContentManager {

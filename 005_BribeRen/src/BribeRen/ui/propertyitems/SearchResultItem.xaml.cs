@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Input;
 using BribeRen;
 using BribeRen.Model;
-using BribeRen.Shared;
 
 namespace BribeRen.UI
 {
@@ -29,8 +28,8 @@ namespace BribeRen.UI
         public SearchResultItem()
         {
             InitializeComponent();
-            titleLabel.Foreground = Colors.textColorSecondary.ToSolidColorBrush();
-            titleLabel.FontSize = Dimensions.GeneralTextFontSize;
+            titleLabel.Foreground = Shared.Colors.textColorSecondary.ToSolidColorBrush();
+            titleLabel.FontSize = Shared.Dimensions.GeneralTextFontSize;
 
             this.MouseDown += delegate(object sender, MouseButtonEventArgs args)
             {

@@ -7,10 +7,8 @@ using System.Windows.Input;
 
 using Awesomium.Windows.Controls;
 
-using BribeRen.Community;
 using BribeRen.Communication;
 using BribeRen.Model;
-using BribeRen.Shared;
 
 
 namespace BribeRen.UI
@@ -48,21 +46,21 @@ namespace BribeRen.UI
             
             bool firstStart = (!hasGeneral && !hasExpert && !hasBestellfix);
             
-            this.FontFamily = Fonts.DefaultFontFamily;
-            this.Background = Colors.windowColorBackground.ToSolidColorBrush();
+            this.FontFamily = Shared.Fonts.DefaultFontFamily;
+            this.Background = Shared.Colors.windowColorBackground.ToSolidColorBrush();
 
-            titleLabel.Foreground = Colors.textColorPrimary.ToSolidColorBrush();
+            titleLabel.Foreground = Shared.Colors.textColorPrimary.ToSolidColorBrush();
             titleLabel.Content = StringLocalization.Localized(titleLabel.Content as string);
-            titleLabel.FontSize = Dimensions.ModalWindowTitleFontSize;
+            titleLabel.FontSize = Shared.Dimensions.ModalWindowTitleFontSize;
 
-            errorTextBlock.Foreground = Colors.textColorError.ToSolidColorBrush();
-            errorTextBlock.FontSize = Dimensions.GeneralTextFontSize;
+            errorTextBlock.Foreground = Shared.Colors.textColorError.ToSolidColorBrush();
+            errorTextBlock.FontSize = Shared.Dimensions.GeneralTextFontSize;
             errorTextBlock.Text = StringLocalization.Localized(errorTextBlock.Text);
             this.toggleVisibility(errorTextBlock, false);
 
-            contentArea.Stroke = Colors.lightColor.ToSolidColorBrush();
+            contentArea.Stroke = Shared.Colors.lightColor.ToSolidColorBrush();
 
-            progressBar.Foreground = Colors.textColorSecondary.ToSolidColorBrush();
+            progressBar.Foreground = Shared.Colors.textColorSecondary.ToSolidColorBrush();
 
             this.SourceInitialized += delegate 
             {

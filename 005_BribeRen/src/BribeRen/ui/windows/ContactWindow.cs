@@ -3,11 +3,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-using BribeRen.Shared;
-using BribeRen.Administration;
 using BribeRen.Model;
 using Util;
-using BribeRen.Notifications;
 
 namespace BribeRen.UI
 {
@@ -16,13 +13,13 @@ namespace BribeRen.UI
         public ContactWindow()
         {
             InitializeComponent();
-            this.FontFamily = Fonts.DefaultFontFamily;
-            this.Background = Colors.windowColorBackground.ToSolidColorBrush();
-            this.Width = Dimensions.ModalWindowWidth;
+            this.FontFamily = Shared.Fonts.DefaultFontFamily;
+            this.Background = Shared.Colors.windowColorBackground.ToSolidColorBrush();
+            this.Width = Shared.Dimensions.ModalWindowWidth;
 
-            titleLabel.Foreground = Colors.textColorPrimary.ToSolidColorBrush();
+            titleLabel.Foreground = Shared.Colors.textColorPrimary.ToSolidColorBrush();
             titleLabel.Content = StringLocalization.Localized(titleLabel.Content as string);
-            titleLabel.FontSize = Dimensions.ModalWindowTitleFontSize;
+            titleLabel.FontSize = Shared.Dimensions.ModalWindowTitleFontSize;
             
             this.SourceInitialized += delegate 
             { 
@@ -32,11 +29,11 @@ namespace BribeRen.UI
             this.Loaded += delegate(object sender, RoutedEventArgs args) 
             {
                 // Set texts
-                textBlock.FontSize = Dimensions.GeneralTextFontSize;
-                textBlock.Foreground = Colors.textColorSecondary.ToSolidColorBrush();
+                textBlock.FontSize = Shared.Dimensions.GeneralTextFontSize;
+                textBlock.Foreground = Shared.Colors.textColorSecondary.ToSolidColorBrush();
                 textBlock.Text = StringLocalization.Localized(textBlock.Text);
 
-                closeButton.Source = Images.SourceForImageName("btn_close.png");
+                closeButton.Source = Shared.Images.SourceForImageName("btn_close.png");
                 closeButton.MouseDown += delegate (object param0, MouseButtonEventArgs param1)
                 {
                     this.Close();
@@ -52,7 +49,7 @@ namespace BribeRen.UI
                     Email.OpenMailForm(destination, subject, null);
                     this.Close();
                 };
-                bool producerButtonEnabled = Config.ProducerContactButtonEnabled;
+                bool producerButtonEnabled = Shared.Config.ProducerContactButtonEnabled;
                 producerButton.IsEnabled = producerButtonEnabled;
 				producerButton.Visibility = (producerButtonEnabled) ? Visibility.Visible : Visibility.Hidden;
 

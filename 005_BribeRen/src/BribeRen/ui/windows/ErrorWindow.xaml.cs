@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
-using Shared;
 
 namespace BribeRen.UI
 {
@@ -29,7 +28,7 @@ namespace BribeRen.UI
 		}
 		private void Hyperlink_Click(object sender, RoutedEventArgs e)
 		{
-			Process.Start(Config.HelpUrl);
+			Process.Start(Shared.Config.HelpUrl);
 		}
 	}
 }

@@ -399,7 +399,7 @@ namespace BribeRen.UI
             OpenNextDialog();
         }
 
-        public void NavigateToStartPage(NavigationSource? navigationSource)
+        public void NavigateToStartPage(NavigationSource? navigationSource = null)
         {
             ShowGeneralWebview(navigationSource);
             var startpageFile = StartPageFilePath;
@@ -879,6 +879,47 @@ namespace BribeRen.UI
             }
 
             WebCore.Shutdown();
+        }
+
+        // The asset mail list and local content controls are shown over the web views.
+        private UIElement overlayControl;
+
+        private void ShowOverlayControl(UIElement control)
+        {
+            CloseOverlayControl();
+            GetCurrentWebHost().Visibility = Visibility.Hidden;
+            System.Windows.Controls.Grid.SetRow(control, 1);
+            grid.Children.Add(control);
+            overlayControl = control;
+        }
+
+        private void CloseOverlayControl()
+        {
+            if (overlayControl != null) {
+                grid.Children.Remove(overlayControl);
+                overlayControl = null;
+                SetCurrentWebView(CurrentWebView);
+            }
+        }
+
+        public void OpenAssetMailListControl()
+        {
+            ShowOverlayControl(new AssetMailListControl());
+        }
+
+        public void OpenAssetMailListDetailControl(AssetMailList assetMailList)
+        {
+            ShowOverlayControl(new AssetMailListDetailControl { AssetMailList = assetMailList });
+        }
+
+        public void closeAssetMailListControl()
+        {
+            CloseOverlayControl();
+        }
+
+        public void CloseCustomLocalContentControl()
+        {
+            CloseOverlayControl();
         }
     }
 }

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using Util;
-using Abc.Zebble.Lib;
 using System.Windows.Threading;
 using BribeRen.Communication;
 

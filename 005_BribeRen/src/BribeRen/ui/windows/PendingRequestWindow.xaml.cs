@@ -5,7 +5,6 @@ using System.Net;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using AssetFramework;
 using Util;
 
 namespace BribeRen.UI

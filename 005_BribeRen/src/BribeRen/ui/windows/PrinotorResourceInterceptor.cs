@@ -1,7 +1,6 @@
 using System;
 using Awesomium.Core;
 using System.Windows;
-using Abc.Zebble.Lib;
 using System.Linq;
 using Util;
 using Newtonsoft.Json;

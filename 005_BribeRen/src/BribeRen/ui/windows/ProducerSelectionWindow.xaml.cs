@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using Util;
-using Abc.Zebble.Lib;
 using System.Windows.Threading;
 using BribeRen.Model;
 

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Forms;
-using Abc.Zebble.Lib;
 using Util;
 using BribeRen.Model;
 using System.Diagnostics;

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-using BribeRen.Shared;
 
 namespace BribeRen.UI
 {
@@ -71,7 +70,7 @@ namespace BribeRen.UI
                         UpdateOkButton();
                     };
 
-                icon.Source = Images.SourceForImageName("default_folder.png");
+                icon.Source = Shared.Images.SourceForImageName("default_folder.png");
             };
         }
 

@@ -35,7 +35,7 @@ namespace BribeRen.UI {
                 this.Close();
             };
             this.SourceInitialized += delegate {
-                this.HideTitleButtons(hideShowInTaskbar: true, hideMinimizeButton: true, hideMaximizeButton: true, hideCloseButton: true);
+                this.HideTitleButtons(iconButton: true, minimizeButton: true, maximizeButton: true, closeButton: true);
             };
             this.Closing += delegate(object sender, System.ComponentModel.CancelEventArgs args) {
                 var mainWindow = MainWindow.Instance;

@@ -1,0 +1,162 @@
+using System.Collections.Generic;
+
+namespace BribeRen
+{
+	/// <summary>
+	/// The program's texts (German), looked up by key
+	/// </summary>
+	public class Strings
+	{
+		private readonly Dictionary<string, string> texts = new Dictionary<string, string>
+		{
+			{"AGB", "AGB"},
+			{"AGBAccept", "Akzeptieren"},
+			{"AGBConfirmationError", "Ihre Zustimmung konnte nicht übermittelt werden. Bitte versuchen Sie es erneut."},
+			{"AGBDecline", "Ablehnen"},
+			{"AGBTitle", "Allgemeine Geschäftsbedingungen"},
+			{"AlreadyInProgressErrorMessage", "Für {0} wird bereits eine Datensicherung durchgeführt."},
+			{"AmlAddFolder", "Anlegen"},
+			{"AmlAddToFolderButton", "Hinzufügen"},
+			{"AmlAddToFolderListLabel", "Bitte wählen Sie eine Mappe:"},
+			{"AmlAddToFolderWindowTitle", "Zur Mappe hinzufügen"},
+			{"AmlAttachmentNoLongerAvailableError", "Dieser Anhang ist nicht mehr verfügbar."},
+			{"AmlAttachmentSizeWarning", "Die Anhänge dieser Mappe sind zusammen größer als {0}. Manche E-Mail-Postfächer nehmen so große Nachrichten nicht an."},
+			{"AmlAttachments", "Anhänge"},
+			{"AmlBodyPlaceholder", "Nachricht"},
+			{"AmlCopyRecipientsPlaceholder", "CC-Empfänger"},
+			{"AmlCreateFolderWindowTitle", "Neue Mappe"},
+			{"AmlNewFolderButton", "Neue Mappe"},
+			{"AmlNewFolderNameLabel", "Name der neuen Mappe:"},
+			{"AmlRecipientsPlaceholder", "Empfänger"},
+			{"AmlRenameFolder", "Umbenennen"},
+			{"AmlRenameFolderNameLabel", "Neuer Name der Mappe:"},
+			{"AmlRenameFolderWindowTitle", "Mappe umbenennen"},
+			{"AmlRootTitle", "Mappen"},
+			{"AmlSaveFolder", "Speichern"},
+			{"AmlSaveSuccessful", "Die Mappe wurde gespeichert."},
+			{"AmlSendFailedAttachmentsMissing", "Die E-Mail konnte nicht erstellt werden, weil nicht alle Anhänge verfügbar sind."},
+			{"AmlSendFailedException", "Die E-Mail konnte nicht erstellt werden. Bitte prüfen Sie, ob Microsoft Outlook installiert ist."},
+			{"AmlSendFailedNoRecipients", "Bitte geben Sie mindestens einen Empfänger an."},
+			{"AmlSendFolder", "Als E-Mail senden"},
+			{"AmlSubjectPlaceholder", "Betreff"},
+			{"AppClosingDialogMessage", "Sie arbeiten gerade in Bestellfix. Nicht gespeicherte Eingaben gehen beim Beenden verloren. Möchten Sie die App trotzdem beenden?"},
+			{"AppClosingDialogTitle", "App beenden"},
+			{"BackupDataMessage", "Möchten Sie eine Sicherung Ihrer Daten für den Benutzer {0} anfordern?"},
+			{"BackupDataTitle", "Daten sichern"},
+			{"BestellfixOrderTitle", "Bestellfix-Aufträge"},
+			{"BestellfixTitle", "Bestellfix"},
+			{"Cancel", "Abbrechen"},
+			{"CannotDeleteUserDataErrorMessage", "Die lokalen Daten konnten nicht gelöscht werden. Bitte schließen Sie alle geöffneten Dokumente und versuchen Sie es erneut."},
+			{"ChangedEntries", "Geänderte Einträge"},
+			{"ClcAddFolder", "Hinzufügen"},
+			{"ClcAddToFolderButton", "Hinzufügen"},
+			{"ClcAddToFolderListLabel", "Bitte wählen Sie einen Ordner:"},
+			{"ClcAddToFolderWindowTitle", "Zu Ordner hinzufügen"},
+			{"ClcCreateFolderWindowTitle", "Neuer Ordner"},
+			{"ClcFileNotFoundMessageFormat", "Die Datei „{0}“ wurde nicht gefunden.{1}Möglicherweise wurde sie verschoben oder gelöscht."},
+			{"ClcNewFolderNameLabel", "Name des neuen Ordners:"},
+			{"ClcRemoveFileCaption", "Datei entfernen"},
+			{"ClcRemoveFileMessageFormat", "Möchten Sie „{0}“ aus diesem Ordner entfernen?"},
+			{"ClcRemoveFolderCaption", "Löschen"},
+			{"ClcRemoveFolderMessageFormat", "Möchten Sie „{0}“ wirklich löschen?"},
+			{"ClcRenameFolder", "Umbenennen"},
+			{"ClcRenameFolderNameLabel", "Neuer Name des Ordners:"},
+			{"ClcRenameFolderWindowTitle", "Ordner umbenennen"},
+			{"ClcRootTitle", "Eigene Inhalte"},
+			{"ClientUpdateAvailableDialogMessage", "Eine neue Version der Prinotor App 2.0 ist verfügbar. Möchten Sie sie jetzt installieren?"},
+			{"ClientUpdateAvailableDialogMessageWipeAddition", "Hinweis: Bei der Installation werden die lokal gespeicherten Daten gelöscht und anschließend neu geladen."},
+			{"ClientUpdateAvailableDialogTitle", "Neue App-Version verfügbar"},
+			{"Close", "Schließen"},
+			{"CloseButtonTitle", "Schließen"},
+			{"ConnectionErrorMessage", "Es konnte keine Verbindung zum Server hergestellt werden. Bitte prüfen Sie Ihre Internetverbindung."},
+			{"ContactButtonTitle", "Kontakt"},
+			{"ContactCompany", "Eldavex kontaktieren"},
+			{"ContactMailSubject", "Anfrage aus der Prinotor App 2.0"},
+			{"ContactProducer", "Hersteller kontaktieren"},
+			{"ContactText", "Haben Sie Fragen oder Anregungen? Schreiben Sie uns eine E-Mail."},
+			{"ContactTitle", "Kontakt"},
+			{"CouldNotOpenFileErrorMessage", "Die Datei „{0}“ konnte nicht geöffnet werden. Bitte prüfen Sie, ob ein passendes Programm installiert ist."},
+			{"DownloadingDynamicContentWindowTitle", "Dokument wird geladen"},
+			{"EmailAdress", "info@eldavex.de"},
+			{"ErrorInvalidAppVersionTitle", "Diese Version der App wird nicht mehr unterstützt. Möchten Sie jetzt die neue Version installieren?"},
+			{"ExpertTitle", "Expertensystem"},
+			{"FailedToLaunchUpdaterMessage", "Das Aktualisierungsprogramm konnte nicht gestartet werden."},
+			{"FileCannotBeDownloadedDynamicallyErrorMessage", "Das Dokument konnte nicht geladen werden. Bitte prüfen Sie Ihre Internetverbindung und versuchen Sie es erneut."},
+			{"FileCannotBeDownloadedDynamicallyErrorTitle", "Dokument nicht verfügbar"},
+			{"FullUpdateMessage", "Die Mediathek muss vollständig neu geladen werden. Dabei werden die lokal gespeicherten Mediathek-Daten ersetzt. Möchten Sie jetzt fortfahren?"},
+			{"Imprint", "Impressum"},
+			{"Info", "Info"},
+			{"InfoButtonTitle", "Info"},
+			{"InitialAssetMailListName", "Neue Mappe"},
+			{"InternalErrorMessage", "Bei der Verbindung mit dem Server ist ein Fehler aufgetreten. Bitte versuchen Sie es später erneut."},
+			{"LanguageEnglish", "Englisch"},
+			{"LanguageFrench", "Französisch"},
+			{"LanguageGerman", "Deutsch"},
+			{"LanguageItalian", "Italienisch"},
+			{"LanguageSpanish", "Spanisch"},
+			{"LoggedInAsLabel", "Angemeldet als: {0}"},
+			{"LoginAfterDefaultUserConfirmationText", "Wenn Sie sich mit Ihrem eigenen Benutzer anmelden, werden alle lokal gespeicherten Daten gelöscht und neu geladen. Möchten Sie fortfahren?"},
+			{"LoginBackupDataButton", "Daten sichern"},
+			{"LoginButton", "Anmelden"},
+			{"LoginButtonTitle", "Anmelden"},
+			{"LoginPasswordLostButton", "Passwort vergessen?"},
+			{"LoginPasswordPlaceholder", "Passwort"},
+			{"LoginUserPlaceholder", "E-Mail-Adresse"},
+			{"LoginWelcomeTitle", "Willkommen"},
+			{"LogoutButtonTitle", "Abmelden"},
+			{"LogoutConfirmationText", "Möchten Sie sich wirklich abmelden?"},
+			{"MediathekTitle", "Mediathek"},
+			{"NewEntries", "Neue Einträge"},
+			{"NoDataMessage", "keine Daten"},
+			{"NoInternetConnectionMessage", "Es besteht keine Internetverbindung."},
+			{"OK", "OK"},
+			{"PasswordResetMessage", "Möchten Sie das Passwort für {0} zurücksetzen? Sie erhalten anschließend eine E-Mail mit weiteren Hinweisen."},
+			{"PasswordResetTitle", "Passwort zurücksetzen"},
+			{"PendingDataWipeMessage", "Die folgenden lokal gespeicherten Daten werden gelöscht und anschließend neu geladen:\n{0}"},
+			{"PendingDataWipeTitle", "Daten zurücksetzen"},
+			{"PendingRequestWindowTitle", "Bitte warten"},
+			{"PrivacyNote", "Datenschutzhinweise"},
+			{"Proceed", "Fortfahren"},
+			{"ProducerSelectionTitle", "Hersteller auswählen"},
+			{"QuitAppButtonTitle", "App beenden"},
+			{"SearchButtonTitle", "Suchen"},
+			{"SearchPlaceholder", "Suchbegriff"},
+			{"SearchResultsTitle", "Suchergebnisse"},
+			{"SettingsTitle", "Einstellungen"},
+			{"UnknownErrorMessage", "Ein unbekannter Fehler ist aufgetreten. Bitte versuchen Sie es erneut."},
+			{"UpdateAvailableWindowMessage", "Für folgende Bereiche sind neue Daten verfügbar:\n{0}"},
+			{"UpdateAvailableWindowTitle", "Aktualisierung verfügbar"},
+			{"UpdateButtonTitle", "Aktualisieren"},
+			{"UpdateCompletedSuccessfullyText", "Die Aktualisierung wurde erfolgreich abgeschlossen."},
+			{"UpdateCompletedWindowTitle", "Aktualisierung abgeschlossen"},
+			{"UpdateLater", "Später"},
+			{"UpdateNotAvailableMessage", "Ihre Daten sind auf dem neuesten Stand."},
+			{"UpdateNow", "Jetzt aktualisieren"},
+			{"UpdatingWindowTitle", "Aktualisierung"},
+			{"UserChangeConfirmationText", "Sie melden sich mit einem anderen Benutzer an. Dabei werden alle lokal gespeicherten Daten des bisherigen Benutzers gelöscht. Möchten Sie fortfahren?"},
+			{"UserChangeConfirmationTitle", "Benutzerwechsel"},
+			{"UserNotFoundErrorMessage", "Zu dieser E-Mail-Adresse wurde kein Benutzer gefunden."},
+			{"WrongCredentialsErrorMessage", "Die Anmeldedaten sind ungültig. Bitte prüfen Sie E-Mail-Adresse und Passwort."},
+			{"externalUrlOpenFailed", "Die Adresse {0} konnte nicht geöffnet werden."},
+			{"multipleAssetsAlreadyInCustomLocalContentFolder", "Die folgenden Dateien befinden sich bereits in diesem Ordner und wurden nicht erneut hinzugefügt:\n{0}"},
+			{"standardBrowserMissing", "Es ist kein Standardbrowser eingerichtet. Die Adresse {0} konnte nicht geöffnet werden."},
+		};
+
+		public virtual string TextForKey(string key)
+		{
+			string text;
+			return key != null && texts.TryGetValue(key, out text) ? text : null;
+		}
+	}
+
+	public static class StringLocalization
+	{
+		/// <summary>
+		/// The text for the key, or the key itself when there is none
+		/// </summary>
+		public static string Localized(this string key)
+		{
+			return (Shared.Strings == null ? null : Shared.Strings.TextForKey(key)) ?? key;
+		}
+	}
+}
