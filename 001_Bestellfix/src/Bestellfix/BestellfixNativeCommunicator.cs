@@ -4,13 +4,9 @@ using System.Linq;
 using Util;
 using BribeRen;
 using BribeRen.Communication;
-using BribeRen.Content;
-using BribeRen.Control;
 using BribeRen.Model;
-using BribeRen.Order;
 using BribeRen.UI;
 using System.Net;
-using BribeRen.Tools;
 using System.Globalization;
 
 namespace Prinotor.Bestellfix
@@ -275,7 +271,7 @@ namespace Prinotor.Bestellfix
                         callbackAction(BestellfixNativeRequestResult.UnknownError);
 
                         //Log the user off
-                        if (loginResultStatus != Communicator.LoginResultStatus.ConnectionError && loginResultStatus != Communicator.LoginResultStatus.RequestTimeout)
+                        if (loginResultStatus != Communicator.LoginResultStatus.ConnectionError)
                         {
                             Session.LoggedIn = false;
 
@@ -540,14 +536,14 @@ namespace Prinotor.Bestellfix
         /// </summary>
         internal static string getAuthenticateUser()
         {
-            return BribeRen.Model.Database.GetGeneralReferenceValue<string>(BribeRen.Model.GeneralValue.Key.AuthenticatedUser);
+            return BribeRen.Model.Database.GetGeneralReferenceValue<string>(BribeRen.Model.GeneralValue.Key.BestellfixLogin);
         }
 
         internal static string getLastFullSyncDate()
         {
             String lastFullSyncDateString = null;
 
-            DateTime? lastFullSyncDate = BribeRen.Model.Database.GetGeneralNullableValue<DateTime>(BribeRen.Model.GeneralValue.Key.LastFullSyncTime);
+            DateTime? lastFullSyncDate = BribeRen.Model.Database.GetGeneralNullableValue<DateTime>(BribeRen.Model.GeneralValue.Key.BestellfixLastFullSyncDate);
             if (lastFullSyncDate != null)
             {
                 lastFullSyncDateString = ((DateTime)lastFullSyncDate).ToString("o"); // 2014-11-04T14:03:31.0470380+01:00 ISO 8601;
@@ -560,7 +556,7 @@ namespace Prinotor.Bestellfix
         {
             DateTime lastFullSyncDate = DateTime.Parse(lastFullSyncDateString, null, System.Globalization.DateTimeStyles.RoundtripKind);
 
-            BribeRen.Model.Database.SetGeneralValue<DateTime>(BribeRen.Model.GeneralValue.Key.LastFullSyncTime, lastFullSyncDate);
+            BribeRen.Model.Database.SetGeneralValue<DateTime>(BribeRen.Model.GeneralValue.Key.BestellfixLastFullSyncDate, lastFullSyncDate);
         }
 
         internal static String getBestellfixSettings()

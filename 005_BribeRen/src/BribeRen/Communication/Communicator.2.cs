@@ -11,7 +11,6 @@ using Ionic.Zlib;
 using Ionic.Crc;
 using Ionic.BZip2;
 using Newtonsoft.Json;
-using BribeRen.Parsing;
 using System.Security.Principal;
 using Util;
 
@@ -41,7 +40,7 @@ namespace BribeRen.Communication
 				var userMessage = UserMessage();
 				if (userMessage == null)
 					return null;
-				else if (Shared.Config.CurrentAppEnvironment != Shared.AppEnvironment.Production)
+				else if (Shared.Config.CurrentAppEnvironment != Config.AppEnvironment.Production)
 					return string.Format("{0} -- DEBUG: {1}", userMessage, DebugMessage());
 				else
 					return userMessage;
@@ -68,7 +67,7 @@ namespace BribeRen.Communication
 
 				if (key != null && error != null && error is Dictionary<string, object>)
 				{
-					value = ((Dictionary<string, object>)error).GetOrDefault(key);
+					value = ((Dictionary<string, dynamic>)error).GetOrDefault(key);
 				}
 				return value;
 			}
@@ -89,24 +88,24 @@ namespace BribeRen.Communication
 		private static readonly Uri BestellfixSettingsUrl = new Uri ("Settings", UriKind.Relative);
 		private static readonly Uri BestellfixProductGroupsUrl = new Uri ("ProduktGruppe" + "?includeFamilien=true&includeVarianten=true&includeUIDefs=true&includeKonfigs=true", UriKind.Relative);
 
-		public static string[] BestellfixUpdateModules = Bestellfix.updateInfoKeys;
+		public static string[] BestellfixUpdateModules = Parsing.Bestellfix.updateInfoKeys;
 		
 		public static void Update(Func<bool> askUserForWipe, Action<UpdateResult> resultCallback)
 		{
 			var urlString = string.Format ("{0}{1}", BaseUrlToClient, "/update");
-			var payload = CreateJsonRequestContentWithEntries (loginRequired: true);
+			var payload = CreateJsonRequestContentWithEntries (lastUpdate: true);
 			payload ["use_zip"] = true;
 			var postData = Json.Serialize (payload);
-			BribeRen.Util.Log.WriteLine (string.Format ("{0} {1}: {2}", urlString, PostMethod, SerializedJsonRequestContentWithHiddenData (payload)), BribeRen.Util.Log.Debug);
+			Log.WriteLine (string.Format ("{0} {1}: {2}", urlString, PostMethod, SerializedJsonRequestContentWithHiddenData (payload)));
 			try {
 				var request = CreateRequest (urlString, PostMethod, postData);
 				SendJson (request, (result, originalResponse, statusCode, exception) => {
 					if(statusCode == 200)
 					{
-						var responseData = (Dictionary<string, object>)result["data"];
-						var deleteIds = (List<string>)responseData["deleted"];
-						var assetsJsonObjects = (List<Dictionary<string, object>>)responseData["asset"];
-						var pagesJsonObjects = (List<Dictionary<string, object>>)responseData["page"];
+						Dictionary<string, object> responseData = Json.ToDictionary(result["data"]);
+						var deleteIds = Json.ToList<string>(responseData["deleted"]);
+						var assetsJsonObjects = Json.ToList<Dictionary<string, object>>(responseData["asset"]);
+						var pagesJsonObjects = Json.ToList<Dictionary<string, object>>(responseData["page"]);
 						foreach(var deleteId in deleteIds)
 						{
 							var entity = BribeRen.Model.Entity.getEntity(deleteId);
@@ -117,15 +116,15 @@ namespace BribeRen.Communication
 							}
 						}
 
-						BribeRen.Util.Log.WriteLine(string.Format("deleting , assets: {0}, pages: {1}, wiping: {2}, Session.InternetExplorerProductGuids {3}", assetsJsonObjects.Count, pagesJsonObjects.Count, Session.getWipeMediathekRequired().ToString(), string.Join(",",Session.InternetExplorerProductGuids)), BribeRen.Util.Log.Debug);
-						BribeRen.Model.Database.UpdateDataWithUpdateResultValues(responseData, Session.getWipeMediathekRequired());
+						Log.WriteLine(string.Format("deleting , assets: {0}, pages: {1}, wiping: {2}", assetsJsonObjects.Count, pagesJsonObjects.Count, Session.wipeMediathek.ToString()));
+						BribeRen.Model.Database.UpdateDataWithUpdateResultValues(responseData, Session.wipeMediathek);
 						var deleteAssets = BribeRen.Model.Asset.deletedAssets();
 						var deleteAssetIds = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(deleteAssets, asset => asset.Id));
-						BribeRen.Util.Log.WriteLine(string.Format("deleting {0} assets which are deprecated or dont match the products", deleteAssets.Count), BribeRen.Util.Log.Debug);
+						Log.WriteLine(string.Format("deleting {0} assets which are deprecated or dont match the products", deleteAssets.Count));
 						BribeRen.Model.Database.DeleteEntities(deleteAssets);
 						var deleteDataStr = Json.Serialize((object)deleteAssetIds);
-						BribeRen.Util.Log.WriteLine(string.Format("delete data {0}",deleteDataStr), BribeRen.Util.Log.Debug);
-						BribeRen.Util.Log.WriteLine(string.Format("delete data {0}",deleteDataStr), BribeRen.Util.Log.Debug);
+						Log.WriteLine(string.Format("delete data {0}",deleteDataStr));
+						Log.WriteLine(string.Format("delete data {0}",deleteDataStr));
 						resultCallback(UpdateResult.Successful);
 					}
 					else if(statusCode == 406)
@@ -136,18 +135,19 @@ namespace BribeRen.Communication
 					{
 						if(askUserForWipe())
 						{
-							var wipePayload = CreateJsonRequestContentWithEntries(loginRequired: true, wipeMediathek: true);
+							var wipePayload = CreateJsonRequestContentWithEntries(lastUpdate: true);
+							wipePayload[Parsing.WipeMediathek] = true;
 							var wipePostDataJson = Json.Serialize(wipePayload);
-							BribeRen.Util.Log.WriteLine(string.Format("{0} {1}: {2}", urlString, PostMethod, SerializedJsonRequestContentWithHiddenData(wipePayload)), BribeRen.Util.Log.Debug);
+							Log.WriteLine(string.Format("{0} {1}: {2}", urlString, PostMethod, SerializedJsonRequestContentWithHiddenData(wipePayload)));
 							var retryRequest = CreateRequest(urlString, PostMethod, wipePostDataJson);
 							SendJson(retryRequest, (retryResult, retryOriginalResponse, retryStatusCode, retryException) => 
 							{
 								if(retryStatusCode == 200)
 								{
-									var responseData = (Dictionary<string, object>)retryResult["data"];
-									BribeRen.Util.Log.WriteLine(string.Format("updating after wipe, assets: {0}, wiping: {1}, Session.InternetExplorerProductGuids {2}", ((List<Dictionary<string, object>>)responseData["asset"]).Count, Session.getWipeMediathekRequired().ToString(), string.Join(",",Session.InternetExplorerProductGuids)), BribeRen.Util.Log.Debug);
+									Dictionary<string, object> responseData = Json.ToDictionary(retryResult["data"]);
+									Log.WriteLine(string.Format("updating after wipe, assets: {0}, wiping: {1}", Json.ToList<Dictionary<string, object>>(responseData["asset"]).Count, Session.wipeMediathek.ToString()));
 									BribeRen.Model.Database.UpdateDataWithUpdateResultValues(responseData, true);
-									Session.setWipeMediathekRequired(false);
+									Session.wipeMediathek = false;
 									resultCallback(UpdateResult.Successful);
 								}
 								else if(retryStatusCode == 406)
@@ -162,7 +162,11 @@ namespace BribeRen.Communication
 								{
 									resultCallback(UpdateResult.UnknownError);
 								}
-							}, loginRequired:true, backgroundMode:false);
+							});
+						}
+						else
+						{
+							resultCallback(UpdateResult.Canceled);
 						}
 					}
 					else if(exception != null)
@@ -173,11 +177,9 @@ namespace BribeRen.Communication
 					{
 						resultCallback(UpdateResult.UnknownError);
 					}
-				},
-				loginRequired: false,
-				backgroundMode: false);
+				});
 			} catch (Exception exception) {
-				BribeRen.Util.Log.WriteLine (exception, BribeRenErrorHandling.Level.Info);
+				Log.WriteLine (exception);
 				resultCallback(UpdateResult.ConnectionError);
 			}
 		}
@@ -192,7 +194,7 @@ namespace BribeRen.Communication
 				var path = Path.Combine(baseFolder, fileName);
 				var file = new FileInfo (path);
 				if (!IsInsideFolder(baseFolder, file.FullName)) {
-					BribeRen.Util.Log.WriteLine(string.Format("file reference outside html folder: {0}", fileName), BribeRen.Util.Log.Debug);
+					Log.WriteLine(string.Format("file reference outside html folder: {0}", fileName));
 				}
 				else if (file.Exists) {
 					filePath = file.FullName;
@@ -200,7 +202,7 @@ namespace BribeRen.Communication
 			}
 			catch(Exception e)
 			{
-				BribeRen.Util.Log.WriteLine (e, BribeRenErrorHandling.Level.Info);
+				Log.WriteLine (e);
 			}
 
 			if(filePath != null)
@@ -211,13 +213,13 @@ namespace BribeRen.Communication
 				}
 				catch(Exception e)
 				{
-					BribeRen.Util.Log.WriteLine (e, BribeRenErrorHandling.Level.Info);
-					BribeRen.Util.Log.WriteLine(string.Format("could not delete file: {0}", fileName), BribeRen.Util.Log.Debug);
+					Log.WriteLine (e);
+					Log.WriteLine(string.Format("could not delete file: {0}", fileName));
 				}
 			}
 			else 
 			{
-				BribeRen.Util.Log.WriteLine(string.Format("file to delete not found: {0}", fileName), BribeRen.Util.Log.Debug);
+				Log.WriteLine(string.Format("file to delete not found: {0}", fileName));
 			}
 		}
 
@@ -242,7 +244,7 @@ namespace BribeRen.Communication
 			}
 			else
 			{
-				BribeRen.Util.Log.WriteLine(string.Format("unexpected entity type: {0}", entity.GetType().ToString()), BribeRen.Util.Log.Debug);
+				Log.WriteLine(string.Format("unexpected entity type: {0}", entity.GetType().ToString()));
 			}
 		}
 		
@@ -264,8 +266,8 @@ namespace BribeRen.Communication
 		
 		private static void ExecuteResetPassword(string user, Action<PasswordResetResult> resultCallback)
 		{
-			var urlString = string.Format ("{0}{1}?email={2}", GandalanBaseUrlToClient, "PasswortReset", Uri.EscapeDataString(user));
-			BribeRen.Util.Log.WriteLine (string.Format("{0} {1}", urlString, GetMethod), BribeRen.Util.Log.Debug);
+			var urlString = string.Format ("{0}{1}?email={2}", TorberioBaseUrlToClient, "PasswortReset", Uri.EscapeDataString(user));
+			Log.WriteLine (string.Format("{0} {1}", urlString, GetMethod));
 			try {
 				var request = CreateBestellfixRequest (urlString, GetMethod, null);
 				request.Timeout = BestellfixTimeout;
@@ -291,10 +293,9 @@ namespace BribeRen.Communication
 					}
 					resultCallback(passwordResetResult);
 				},
-				loginRequired: true,
-				backgroundMode: false);
+				catchNotFound: true);
 			} catch (Exception exception) {
-				BribeRen.Util.Log.WriteLine (exception, BribeRenErrorHandling.Level.Info);
+				Log.WriteLine (exception);
 				resultCallback(PasswordResetResult.ConnectionError);
 			}
 		}
@@ -304,11 +305,11 @@ namespace BribeRen.Communication
 			var assetId = asset.Id.ToString();
 			var urlString = string.Format ("{0}{1}{2}", BaseUrlToClient, AssetMD5Checksum, assetId);
 			
-			var payload = CreateJsonRequestContentWithEntries (loginRequired: false);
+			var payload = CreateJsonRequestContentWithEntries (lastUpdate: false);
 			
 			payload.Add("md5_checksum", asset.MD5Checksum);
 			var postData = Json.Serialize (payload);
-			BribeRen.Util.Log.WriteLine (string.Format("{0} {1}: {2}", urlString, PostMethod, SerializedJsonRequestContentWithHiddenData(payload)), BribeRen.Util.Log.Debug);
+			Log.WriteLine (string.Format("{0} {1}: {2}", urlString, PostMethod, SerializedJsonRequestContentWithHiddenData(payload)));
 			
 			WebRequest result = null;
 			try{
@@ -330,7 +331,7 @@ namespace BribeRen.Communication
 					}
 					else if(exception != null)
 					{
-						BribeRen.Util.Log.WriteLine (string.Format ("checking md5 checksum for asset {0} failed with exception: {1}", assetId, exception.ToString ()), BribeRen.Util.Log.Debug);
+						Log.WriteLine (string.Format ("checking md5 checksum for asset {0} failed with exception: {1}", assetId, exception.ToString ()));
 						checkResult = MD5ChecksumResult.InternalError;
 					}
 					else
@@ -338,10 +339,9 @@ namespace BribeRen.Communication
 						checkResult = MD5ChecksumResult.UnknownError;
 					}
 					resultCallback(checkResult, responseResult);
-				}, loginRequired: false,
-				backgroundMode: false);
+				});
 			} catch (Exception exception) {
-				BribeRen.Util.Log.WriteLine (exception, BribeRenErrorHandling.Level.Info);
+				Log.WriteLine (exception);
 				resultCallback (MD5ChecksumResult.ConnectionError, null);
 			}
 			
@@ -389,7 +389,7 @@ namespace BribeRen.Communication
 			ExpertCheckUpdate ((resultEnum) => {
 				System.Windows.Application.Current.Dispatcher.Invoke(new Action(() => {
 					Util.Log.WriteLine(
-						string.Format("ExpertCheckUpdate result: {0}", resultEnum), Util.Log.Debug
+						string.Format("ExpertCheckUpdate result: {0}", resultEnum)
 					);
 					if(resultEnum == ExpertUpdateResult.ConnectionError)
 					{
@@ -449,9 +449,9 @@ namespace BribeRen.Communication
 		private static void getProductGuids(Action<LoginResultStatus> resultCallback)
 		{
 			var url = string.Format ("{0}{1}", BaseUrlToClient, "/guid_sync");
-			var payload = CreateJsonRequestContentWithEntries (loginRequired: false);
+			var payload = CreateJsonRequestContentWithEntries (lastUpdate: false);
 			var postData = Json.Serialize (payload);
-			BribeRen.Util.Log.WriteLine (string.Format ("{0} {1}: {2}", url, PostMethod, SerializedJsonRequestContentWithHiddenData(payload)), BribeRen.Util.Log.Debug);
+			Log.WriteLine (string.Format ("{0} {1}: {2}", url, PostMethod, SerializedJsonRequestContentWithHiddenData(payload)));
 			try {
 				var request = CreateRequest (url, PostMethod, postData);
 				request.Timeout = GeneralTimeout;
@@ -459,7 +459,7 @@ namespace BribeRen.Communication
 				{
 					if(statusCode == 200)
 					{
-						var productsJsonObjects = (List<Dictionary<string, object>>)result["guid_sync"];
+						List<Dictionary<string, object>> productsJsonObjects = Json.ToList<Dictionary<string, object>>(result["guid_sync"]);
 						Database.InsertDatabaseProducts(productsJsonObjects);
 						resultCallback(Communicator.LoginResultStatus.Successful);
 					}
@@ -471,11 +471,9 @@ namespace BribeRen.Communication
 					{
 						resultCallback(Communicator.LoginResultStatus.UnknownError);
 					}
-				},
-				loginRequired: false,
-				backgroundMode: false);
+				});
 			} catch (Exception exception) {
-				BribeRen.Util.Log.WriteLine (exception, BribeRenErrorHandling.Level.Info);
+				Log.WriteLine (exception);
 				resultCallback (LoginResultStatus.ConnectionError);
 			}
 		}
@@ -501,14 +499,14 @@ namespace BribeRen.Communication
 		public static void ExecuteCheckIfUpdateAvailable(Action<UpdateCheckResult> resultCallback)
 		{
 			var loginUrlString = string.Format("{0}{1}", BaseUrlToClient, "/login");
-			var loginPayload = CreateJsonRequestContentWithEntries(loginRequired: true);
+			var loginPayload = CreateJsonRequestContentWithEntries(lastUpdate: true);
 			var lastRequestModuleEntries = createLastRequestModuleEntries();
 			if(lastRequestModuleEntries.Count() > 0)
 			{
 				loginPayload.Add("modules", lastRequestModuleEntries);
 			}
 			var loginPostData = Json.Serialize(loginPayload);
-			BribeRen.Util.Log.WriteLine (string.Format("{0} {1}: {2}", loginUrlString, PostMethod, SerializedJsonRequestContentWithHiddenData(loginPayload)), BribeRen.Util.Log.Debug);
+			Log.WriteLine (string.Format("{0} {1}: {2}", loginUrlString, PostMethod, SerializedJsonRequestContentWithHiddenData(loginPayload)));
 			
 			try {
 				var request = Communicator.CreateRequest(loginUrlString, PostMethod, loginPostData);
@@ -517,14 +515,14 @@ namespace BribeRen.Communication
 					if(loginStatusCode == 200)
 					{
 						InjectFinalBestellfixHtml(() => {
-							resultCallback(UpdateCheckResult.UpdateNotAvailable);
+							resultCallback(UpdateCheckResult.NoUpdateAvailable);
 						});
 					}
 					else if (loginStatusCode == 426)
 					{
 						var loginStatus = MCLoginResultStatus.UnknownError;
 						loginException.As<WebException>(e => loginStatus = MCLoginResultStatus.ConnectionError);
-						loginOriginalResponse.Do(response => loginStatus = evaluateLoginResult(response));
+						loginOriginalResponse.NullSafe(response => loginStatus = evaluateLoginResult(response));
                         switch(loginStatus)
                         {
 						case Communicator.MCLoginResultStatus.CustomError:
@@ -546,22 +544,28 @@ namespace BribeRen.Communication
 					{
 						resultCallback(UpdateCheckResult.UnknownError);
 					}
-				}, loginRequired: false,
-				backgroundMode: false);
+				});
 			}
 			catch(Exception exception)
 			{
-				BribeRen.Util.Log.WriteLine(exception, BribeRenErrorHandling.Level.Info);
+				Log.WriteLine(exception);
 				resultCallback(UpdateCheckResult.ConnectionError);
 			}
+		}
+
+		/// <summary>CustomError when the server's answer carries an error, else UnknownError.</summary>
+		private static MCLoginResultStatus evaluateLoginResult(string response)
+		{
+			var result = Json.Deserialize<Dictionary<string, object>>(response);
+			return result != null && result.ContainsKey(Parsing.ErrorKey) ? MCLoginResultStatus.CustomError : MCLoginResultStatus.UnknownError;
 		}
 		
 		public static void AcknowledgeUpdateSuccessful(Action<UpdateSuccessfulAcknowledgementResult> resultCallback)
 		{			
 			var requestUrlString = string.Format("{0}{1}", BaseUrlToClient, "/update_successful");
-			var requestPayload = CreateJsonRequestContentWithEntries(loginRequired: false);
+			var requestPayload = CreateJsonRequestContentWithEntries(lastUpdate: false);
 			var requestPostData = Json.Serialize(requestPayload);
-			BribeRen.Util.Log.WriteLine (string.Format("{0} {1}: {2}", requestUrlString, PostMethod, SerializedJsonRequestContentWithHiddenData(requestPayload)), BribeRen.Util.Log.Debug);
+			Log.WriteLine (string.Format("{0} {1}: {2}", requestUrlString, PostMethod, SerializedJsonRequestContentWithHiddenData(requestPayload)));
 
 			try {
 				var request = Communicator.CreateRequest(requestUrlString, PostMethod, requestPostData);
@@ -579,13 +583,11 @@ namespace BribeRen.Communication
 					{
 						resultCallback(UpdateSuccessfulAcknowledgementResult.UnknownError);
 					}
-				},
-				loginRequired: false,
-				backgroundMode: false);
+				});
 			}
 			catch(Exception exception)
 			{
-				BribeRen.Util.Log.WriteLine(exception, BribeRenErrorHandling.Level.Info);
+				Log.WriteLine(exception);
 				resultCallback(UpdateSuccessfulAcknowledgementResult.ConnectionError);
 			}
 		}

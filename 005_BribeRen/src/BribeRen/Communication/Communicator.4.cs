@@ -30,6 +30,8 @@ namespace BribeRen.Communication {
             NotAuthorized,
             ConnectionError,
             InternalError,
+            ServerError,
+            NoUpdateSupported,
         }
 
         public enum UpdateCheckResult {
@@ -83,6 +85,7 @@ namespace BribeRen.Communication {
             NotAuthorized,
             ConnectionError,
             InternalError,
+            McContentUpdateRequired,
         }
         
         public enum PasswordResetResult {
@@ -128,6 +131,12 @@ namespace BribeRen.Communication {
             InternalError,
             StatusError,
             Successful,
+        }
+
+        public enum MCLoginResultStatus {
+            UnknownError,
+            ConnectionError,
+            CustomError,
         }
 
         public enum AGBConfirmationResult {

@@ -4,11 +4,8 @@ using System.Threading;
 using BribeRen.Model;
 using Util;
 using System.Collections.Generic;
-using Awesomium.Core;
 using System;
 using System.Linq;
-using Shared;
-using Parsing;
 using StringExtensions = Util.StringExtensions;
 using Newtonsoft.Json.Linq;
 using DictionaryExtensions = Util.DictionaryExtensions;
@@ -96,14 +93,14 @@ namespace BribeRen.Communication
                 foreach (JObject res in result)
                 {
                     var file = Json.ToDictionary(res);
-                    var filename = (string)file["FileName"];
+                    var filename = (string)(JToken)file["FileName"];
                     if (filename.StartsWith("Scripts"))
                     {
                         if (filename.EndsWith(".js") || filename.EndsWith(".json"))
                         {
-                            var modified = (DateTime)file["Modified"];
-                            var gueltigBis = (DateTime?)DictionaryExtensions.GetOrDefault(file, "GueltigBis");
-                            var fileSize = (string)file["FileSize"];
+                            var modified = (DateTime)(JToken)file["Modified"];
+                            var gueltigBis = (DateTime?)(JToken)DictionaryExtensions.GetOrDefault(file, "GueltigBis");
+                            var fileSize = (string)(JToken)file["FileSize"];
 
                             var url = new Uri(string.Format("{0}?name={1}", BestellfixCheckScriptsUrl, filename), UriKind.Relative).ToString();
 
@@ -146,7 +143,7 @@ namespace BribeRen.Communication
 			request.Headers.Add(BestellfixApiVersionHeader, HubApiVersion);
 		}
 
-        public static WebRequest CreateBestellfixRequest(string url, string method, string content)
+        public static WebRequest CreateBestellfixRequest(string url, string method, string content = null)
         {
             var request = CreateRequest(url, method, content);
             addTorberioToken(request);
@@ -176,7 +173,7 @@ namespace BribeRen.Communication
 				{
 					var enumResult = ClientUpdateCheckResult.UnknownError;
 					FileDownloadInfo? downloadInfo = null;
-					if (statusCode > 500 && statusCode <= 600)
+					if (statusCode >= 500 && statusCode <= 600)
 					{
 						enumResult = ClientUpdateCheckResult.ServerError;
 					}
@@ -184,7 +181,7 @@ namespace BribeRen.Communication
 					{
 						if (statusCode == 401 || statusCode == 403)
 						{
-							enumResult = ClientUpdateCheckResult.UserAuthenticationError;
+							enumResult = ClientUpdateCheckResult.NotAuthorized;
 						}
 						else
 						{
@@ -231,7 +228,6 @@ namespace BribeRen.Communication
 						resultCallback(ClientUpdateCheckResult.ConnectionError, downloadInfo, false);
 						return;
 					}
-					var didMakeSound = false;
 					if (result["new_version_available"] == true)
 					{
 						enumResult = ClientUpdateCheckResult.UpdateAvailable;
@@ -247,7 +243,6 @@ namespace BribeRen.Communication
 								{
 									Audio.StationMonitoring.Play(soundPath);
 								});
-								didMakeSound = true;
 							}
 							else
 							{
@@ -256,11 +251,11 @@ namespace BribeRen.Communication
 						}
 						downloadInfo = new FileDownloadInfo
 						{
-							Operation = FileDownloadInfo.OperationType.DownloadUpdate,
+							Operation = FileDownloadInfo.OperationType.Update,
 							AbsoluteDestinationPath = GetFullUpdateZipPath(),
 							DestinationFilename = Path.GetFileName(GetFullUpdateExePath()),
 							SourcePath = (string)result["next_version_file"],
-							SourceType = FileDownloadInfo.FileType.UpdatedClient,
+							SourceType = FileDownloadInfo.FileType.ClientUpdate,
 							// For downloading the new ClientUpdate, we have to use an empty username and password for authentication because
 							// it has not yet been updated to the version supporting authentication
 							SourceUsername = "",
@@ -271,7 +266,7 @@ namespace BribeRen.Communication
 					{
 						enumResult = ClientUpdateCheckResult.NoUpdateAvailable;
 					}
-					resultCallback(enumResult, downloadInfo, didMakeSound);
+					resultCallback(enumResult, downloadInfo, (bool)result.GetOrDefault(Parsing.AppUpdateWillWipeData, false));
 				}, false, false);
 			}
 			catch (Exception exception)
@@ -279,6 +274,18 @@ namespace BribeRen.Communication
 				Log.WriteLine(exception);
 				resultCallback(ClientUpdateCheckResult.ConnectionError, null, false);
 			}
+		}
+
+		/// <summary>The new client's exe inside the update folder.</summary>
+		static string GetFullUpdateExePath()
+		{
+			return Path.Combine(Shared.Config.UpdateFolderPath, Shared.Config.AssemblyName + ".exe");
+		}
+
+		/// <summary>The client update zip; it is unpacked where it lies, inside the update folder.</summary>
+		static string GetFullUpdateZipPath()
+		{
+			return Path.ChangeExtension(GetFullUpdateExePath(), ".zip");
 		}
 
 		/**
@@ -299,6 +306,109 @@ namespace BribeRen.Communication
 			{
 				resultCallback(resultEnum, resultFilesDict);
 			}, username, password);
+		}
+
+		/// <summary>
+		/// One expert request: the operation ("update_check", "update_generate", "update_status") for the job id;
+		/// answers the status, the job id, the poll interval in seconds and the whole response.
+		/// </summary>
+		public static void ExpertUpdateOneStep(string operation, string jobId, Action<ExpertUpdateResult, string, int, dynamic> resultCallback, string username = null, string password = null, string producerGuid = null)
+		{
+			var url = string.Format("{0}{1}", BaseUrlToClient, "/expert");
+			var entries = CreateJsonRequestContentWithEntries(false, username, password, producerGuid);
+			entries[Parsing.Operation] = operation;
+			entries[Parsing.JobId] = jobId;
+			entries[Parsing.Timestamp] = Model.Database.GetGeneralNullableValue<DateTime>(GeneralValue.Key.LastExpertUpdate);
+			var content = Json.Serialize(entries);
+			Log.WriteLine(string.Format("{0} {1}: {2}", url, PostMethod, SerializedJsonRequestContentWithHiddenData(entries)));
+			try
+			{
+				var request = CreateRequest(url, PostMethod, content);
+				request.Timeout = GeneralTimeout;
+				SendJson(request, (result, originalResponse, statusCode, exception) =>
+				{
+					var resultEnum = ExpertUpdateResult.UnknownError;
+					if (exception != null)
+					{
+						Log.WriteLine(string.Format("Expert {0} failed with exception: {1}", operation, exception));
+						resultEnum = ExpertUpdateResult.InternalError;
+					}
+					else if (result != null)
+					{
+						switch ((string)result.GetOrDefault(Parsing.Status, null))
+						{
+							case "update_available": resultEnum = ExpertUpdateResult.UpdateAvailable; break;
+							case "no_update_available": resultEnum = ExpertUpdateResult.NoUpdateAvailable; break;
+							case "queued": resultEnum = ExpertUpdateResult.Queued; break;
+							case "ready": resultEnum = ExpertUpdateResult.Ready; break;
+							case "job_not_found": resultEnum = ExpertUpdateResult.JobNotFound; break;
+							default: resultEnum = ExpertUpdateResult.StatusError; break;
+						}
+					}
+					resultCallback(resultEnum, (string)result.GetOrDefault(Parsing.JobId, null), Convert.ToInt32(result.GetOrDefault(Parsing.PollInterval, 1L)), result);
+				});
+			}
+			catch (Exception exception)
+			{
+				Log.WriteLine(exception);
+				resultCallback(ExpertUpdateResult.ConnectionError, null, 0, null);
+			}
+		}
+
+		/// <summary>
+		/// Starts the generation of the expert update (no job id) or asks for the job's state, and asks again
+		/// every poll interval while the job is queued; answers the final status and the response holding the packages.
+		/// </summary>
+		public static void ExpertUpdatePoll(string jobId, Action<ExpertUpdateResult, dynamic> resultCallback, string username = null, string password = null)
+		{
+			ExpertUpdateOneStep(jobId == null ? "update_generate" : "update_status", jobId, (resultEnum, resultJobId, resultPollInterval, resultFilesDict) =>
+			{
+				if (resultEnum == ExpertUpdateResult.Queued)
+				{
+					ThreadPool.QueueUserWorkItem(state =>
+					{
+						Thread.Sleep(resultPollInterval * 1000);
+						ExpertUpdatePoll(resultJobId ?? jobId, resultCallback, username, password);
+					});
+				}
+				else
+				{
+					resultCallback(resultEnum, resultFilesDict);
+				}
+			}, username, password);
+		}
+
+		/// <summary>
+		/// Queues the expert_assets and expert_data packages (zip files) for download into the expert html and data folders,
+		/// and remembers the expert update once the files are downloaded.
+		/// </summary>
+		public static void AddExpertFilesToFileDownloadList(dynamic resultData)
+		{
+			Dictionary<string, object> data = resultData;
+			Action<string, string> addExpertPackage = (string packageKey, string folderPath) =>
+			{
+				var package = Json.ToDictionary(DictionaryExtensions.GetOrDefault(data, packageKey));
+				if (package != null)
+				{
+					DownloadOperationList.Add(new FileDownloadInfo
+					{
+						Operation = FileDownloadInfo.OperationType.Update,
+						SourcePath = (string)(JToken)package[Parsing.ExpertPackageUrl],
+						SourceType = FileDownloadInfo.FileType.PrivateAbsolute,
+						AbsoluteDestinationPath = Path.Combine(folderPath, packageKey + ".zip"),
+						Length = (long?)(JToken)DictionaryExtensions.GetOrDefault(package, Parsing.ExpertPackageSize) ?? 0
+					});
+				}
+			};
+			addExpertPackage(Parsing.ExpertAssets, Shared.Config.HtmlExpertSystemFolderPath);
+			addExpertPackage(Parsing.ExpertData, Shared.Config.DataExpertSystemFolderPath);
+
+			var timestamp = DictionaryExtensions.GetOrDefault(data, Parsing.Timestamp) as DateTime? ?? DateTime.Now;
+			Session.ActionToPerformAfterExpertFilesDownload = () =>
+			{
+				Model.Database.SetGeneralValue(GeneralValue.Key.LastExpertUpdate, timestamp);
+				Session.ExpertUpdateAvailable = false;
+			};
 		}
 	}
 }

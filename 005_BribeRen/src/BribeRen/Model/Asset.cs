@@ -52,12 +52,18 @@ namespace BribeRen.Model
                 FileName = jsonDict.GetOrDefault("file_name", String.Empty),
                 Tags = jsonDict.GetOrDefault("tags", String.Empty),
                 MimeType = jsonDict.GetOrDefault("mime_type", String.Empty),
-                FileLength = jsonDict.GetOrDefault("file_length", 0),
+                FileLength = (int)jsonDict.GetOrDefault("file_length", 0),
                 MD5Checksum = jsonDict.GetOrDefault("md5_checksum", String.Empty),
             };
 
             asset.ValidFile = false;
             return asset;
+        }
+
+        /// <summary>The stored assets without a file reference: they have no file to show.</summary>
+        public static List<Asset> deletedAssets()
+        {
+            return Database.Connection.Table<Asset>().Where(asset => asset.FileReference == null || asset.FileReference == "").ToList();
         }
 
         public override string ToString()

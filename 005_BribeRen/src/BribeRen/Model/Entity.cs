@@ -1,6 +1,7 @@
 using Newtonsoft.Json.Linq;
 using SQLite;
 using System.Collections.Generic;
+using Util;
 
 namespace BribeRen.Model
 {
@@ -8,6 +9,20 @@ namespace BribeRen.Model
     {
         [PrimaryKey]
         public long Id { get; set; }
+
+        [Ignore]
+        public System.Type EntityType
+        {
+            get { return GetType(); }
+        }
+
+        /// <summary>The asset, category, product or item with the given id, or null.</summary>
+        public static Entity getEntity(string id)
+        {
+            long key = id.ParseInt64OrDefault();
+            return (Entity)Database.GetEntityWithKey<Asset>(key) ?? (Entity)Database.GetEntityWithKey<Category>(key)
+                ?? (Entity)Database.GetEntityWithKey<Product>(key) ?? Database.GetEntityWithKey<Item>(key);
+        }
 
         public static T Parse<T>(Dictionary<string, dynamic> jsonDict) where T : Entity
         {
@@ -41,7 +56,7 @@ namespace BribeRen.Model
 
         public static IEnumerable<T> ParseToEnumerable<T>(dynamic jsonList) where T : Entity
         {
-            foreach (dynamic jsonProducer in Json.Enumerate(jsonList))
+            foreach (dynamic jsonProducer in Json.Enumerate<Dictionary<string, dynamic>>(jsonList))
             {
                 yield return Parse<T>(jsonProducer);
             }

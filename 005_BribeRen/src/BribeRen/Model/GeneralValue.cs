@@ -40,6 +40,8 @@ namespace BribeRen.Model
             PrinotorAgbConfirmed = 32,
             TorberioAgbConfirmed = 33,
             LastBestellfixUpdateColorGroups = 34,
+            SelectedLanguage = 35,
+            LastSelectedAssetMailListPrimaryKey = 36,
         }
 
         public String Value { get; set; }

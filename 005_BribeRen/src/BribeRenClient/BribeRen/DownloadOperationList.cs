@@ -13,7 +13,7 @@ namespace BribeRen
 			get
 			{
 				long sum=0;
-				foreach(var item in filesToDownload) if (item.Operation == FileDownloadInfo.FileOperation.Download)sum += item.Length;
+				foreach(var item in filesToDownload) if (item.Operation == FileDownloadInfo.OperationType.Update)sum += item.Length;
 				return sum;
 			}
 		}

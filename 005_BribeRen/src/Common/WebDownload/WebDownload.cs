@@ -9,12 +9,18 @@ namespace BribeRen {
         public long Length { get; set; }
         public OperationType Operation { get; set; }
         public string ExpectedChecksum { get; set; }
+        public string DestinationFilename { get; set; }
+        public string SourceUsername { get; set; } // null: the session's user; empty: no authentication
+        public string SourcePassword { get; set; }
 
         public enum FileType {
             PublicAbsolute,
             PublicRelative,
+            PublicURL,
             PrivateAbsolute,
             PrivateRelative,
+            PrivateURL,
+            PrivateHashed,
             UpdatePackage,
             WebTemplate,
             ClientUpdate,

@@ -7,7 +7,7 @@ namespace BribeRen.Model
     {
         public long ParentItemId { get; set; }
 
-        public static new Item Parse(Dictionary<string, object> jsonDict)
+        public static new Item Parse(Dictionary<string, dynamic> jsonDict)
         {
             var item = new Item()
             {

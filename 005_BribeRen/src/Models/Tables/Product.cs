@@ -14,7 +14,7 @@ namespace BribeRen.Model
 
         public string Guid { get; set; }
 
-        public static Product Parse(Dictionary<string, object> jsonDict)
+        public static Product Parse(Dictionary<string, dynamic> jsonDict)
         {
             var item = new Product()
             {

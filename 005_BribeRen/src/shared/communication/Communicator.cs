@@ -2,8 +2,6 @@ using Ionic.Zip;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
-using Parsing;
-using Shared;
 using System;
 using System.Collections.Generic;
 using System.Dynamic;
@@ -14,13 +12,6 @@ using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using BribeRen.Model;
 using Util;
-using Util.Files;
-using Util.Security;
-using BribeRen.Sortable;
-using Model;
-using Util.Send_Receive;
-using IWC;
-using BribeRen.Controller;
 
 namespace BribeRen.Communication
 {
@@ -36,7 +27,7 @@ namespace BribeRen.Communication
             {
                 System.Windows.Application.Current.Dispatcher.Invoke((Action)delegate
                 {
-                    Log.WriteLine("BestellfixCheckUpdate result: " + resultEnum, LogShowing.silent);
+                    Log.WriteLine("BestellfixCheckUpdate result: " + resultEnum);
                     if (resultEnum == BestellfixUpdateResult.ConnectionError)
                     {
                         loginResult.loginResultStatus = LoginResultStatus.ConnectionError;
@@ -66,6 +57,11 @@ namespace BribeRen.Communication
                                 if (bestellfixScriptUpdateResultEnum == BestellfixUpdateResult.InternalError)
                                 {
                                     loginResult.loginResultStatus = LoginResultStatus.InternalError;
+                                    resultCallback(loginResult);
+                                }
+                                else if (bestellfixScriptUpdateResultEnum == BestellfixUpdateResult.ConnectionError)
+                                {
+                                    loginResult.loginResultStatus = LoginResultStatus.ConnectionError;
                                     resultCallback(loginResult);
                                 }
                                 else if (bestellfixScriptUpdateResultEnum == BestellfixUpdateResult.UnknownError)
@@ -113,7 +109,7 @@ namespace BribeRen.Communication
             {
                 CollectBestellfixScriptsUpdate((BestellfixUpdateResult bestellfixScriptUpdateResultEnum, dynamic scriptCheckResult) =>
                 {
-                    if (bestellfixScriptUpdateResultEnum == BestellfixUpdateResult.InternalError)
+                    if (bestellfixScriptUpdateResultEnum == BestellfixUpdateResult.InternalError || bestellfixScriptUpdateResultEnum == BestellfixUpdateResult.ConnectionError)
                     {
                         resultCallback(bestellfixScriptUpdateResultEnum);
                     }
@@ -195,7 +191,7 @@ namespace BribeRen.Communication
                 {
                     if (Session.BestellfixLastUpdatesByModule.Count == 0)
                     {
-                        Log.WriteLine("new bestellfix Last Update is still new DateTime(0) even though update was available. Update may have failed!",LogShowing.silent);
+                        Log.WriteLine("new bestellfix Last Update is still new DateTime(0) even though update was available. Update may have failed!");
                     }
                     else
                     {
@@ -247,7 +243,7 @@ namespace BribeRen.Communication
                             Log.WriteLine(string.Format(
                                 "Bestellfix Settings Get via Torberio failed with exception: {0}",
                                 exception.ToString()
-                            ), LogShowing.silent);
+                            ));
                             bestellfixUpdateResult = BestellfixUpdateResult.InternalError;
                         }
                         else
@@ -261,14 +257,12 @@ namespace BribeRen.Communication
 
 
                         resultCallback(bestellfixUpdateResult);
-                    },
-                    originalResponseOut: false,
-                    runOnMainThread: false
+                    }
                 );
             }
             catch (Exception e)
             {
-                Log.WriteLine(e, LogShowing.silent);
+                Log.WriteLine(e);
 
                 resultCallback(BestellfixUpdateResult.ConnectionError);
             }
@@ -456,7 +450,7 @@ namespace BribeRen.Communication
                             Log.WriteLine(string.Format(
                                 "Bestellfix Script Update Check via Torberio failed with exception: {0}",
                                 exception.ToString()
-                            ), LogShowing.silent);
+                            ));
                             bestellfixUpdateResult = BestellfixUpdateResult.InternalError;
                         }
                         else
@@ -465,16 +459,37 @@ namespace BribeRen.Communication
                         }
 
                         resultCallback(bestellfixUpdateResult, result);
-                    },
-                    runOnMainThread: false
+                    }
                 );
             }
             catch (Exception e)
             {
-                Log.WriteLine(e, LogShowing.silent);
+                Log.WriteLine(e);
 
                 resultCallback(BestellfixUpdateResult.ConnectionError, null);
             }
+        }
+
+        /// <summary>
+        /// Writes the Bestellfix page (html_bestellfix/index.html) that loads the downloaded Bestellfix scripts, then calls done.
+        /// </summary>
+        static void InjectFinalBestellfixHtml(Action done)
+        {
+            try
+            {
+                string[] scriptFilePaths = Directory.Exists(Shared.Config.DataBestellfixFolderPath)
+                    ? Directory.GetFiles(Shared.Config.DataBestellfixFolderPath, "*.js", SearchOption.AllDirectories)
+                    : new string[0];
+                Array.Sort(scriptFilePaths, StringComparer.Ordinal);
+                string scriptTags = string.Concat(Array.ConvertAll(scriptFilePaths, path => string.Format("<script src=\"{0}\"></script>\n", new Uri(path).AbsoluteUri)));
+                string indexFilePath = Path.Combine(FileSystem.DirectoryPathByCreatingDirectoryOnFilesystemIfNeeded(Shared.Config.HtmlBestellfixFolderPath), "index.html");
+                File.WriteAllText(indexFilePath, "<!DOCTYPE html>\n<html>\n<head>\n<meta charset=\"utf-8\">\n" + scriptTags + "</head>\n<body>\n</body>\n</html>\n");
+            }
+            catch (Exception e)
+            {
+                Log.WriteLine(e);
+            }
+            done();
         }
 
         #endregion

@@ -14,6 +14,26 @@ namespace BribeRen.Communication
 {
     public static partial class Communicator
     {
+        /// <summary>
+        /// The hub's address for the app's environment; the hub names the backends ("cms", "idas").
+        /// </summary>
+        static Uri HubUrl
+        {
+            get { return new Uri(string.Format("{0}/{1}", Shared.Config.HubBaseUrl, Shared.Config.HubEnvironment)); }
+        }
+
+        /// <summary>
+        /// Asks the hub for the backend addresses; Successful once Config.BaseUrl and Config.TorberioBaseUrl are set, else InternalError.
+        /// </summary>
+        static void getBackendURLs(Action<HubResultStatus> resultCallback)
+        {
+            getBackendURLsFromRemote(hubResultStatus =>
+            {
+                bool backendUrlsSet = !string.IsNullOrEmpty(Shared.Config.BaseUrl) && !string.IsNullOrEmpty(Shared.Config.TorberioBaseUrl);
+                resultCallback(hubResultStatus == HubResultStatus.Successful && backendUrlsSet ? HubResultStatus.Successful : HubResultStatus.InternalError);
+            });
+        }
+
         static void getBackendURLsFromRemote(Action<HubResultStatus> resultCallback)
         {
             var url = HubUrl.AbsoluteUri;
@@ -86,7 +106,7 @@ namespace BribeRen.Communication
             {
                 var request = CreateRequest(url, PostMethod, content);
                 request.Timeout = GeneralTimeout;
-                SendJson(request, delegate(Dictionary<string, object> result, string originalResponse, int statusCode, Exception exception)
+                SendJson(request, delegate(Dictionary<string, dynamic> result, string originalResponse, int statusCode, Exception exception)
                 {
                     bool loginSuccessful = result.GetOrDefault("success", false);
                     loginResult.producers = null;

@@ -11,7 +11,6 @@ using System.Runtime.CompilerServices;
 using System.IO;
 
 
-using Util.Serialization;
 using Util;
 using BribeRen.Model;
 using System.Threading;
@@ -136,6 +135,11 @@ namespace BribeRen.Communication {
 		private const string BestellfixApiVersionHeader = "X-Gdl-APIVersion";
 
 		/// <summary>
+		/// The api version sent in the api version header
+		/// </summary>
+		private const string HubApiVersion = "1.0";
+
+		/// <summary>
 		/// The timeout for requests to Gandalan
 		/// </summary>
 		public const int BestellfixTimeout = 90000;
@@ -151,13 +155,20 @@ namespace BribeRen.Communication {
 		/// </summary>
 		private const string AssetMD5Checksum = "/" + assetsUrlPart + "/md5/";
 
+		/// <summary>
+		/// The url from which an asset without file url is downloaded (with the user's credentials)
+		/// </summary>
+		public static string DynamicAssetDownloadUrl(string assetId) {
+			return string.Format("{0}/{1}/{2}", BaseUrlToClient, assetsUrlPart, assetId);
+		}
+
 
 		/// <summary>
 		/// Represents the Url for the Bestellfix application <seealso cref="Shared.Config"/>
 		/// </summary>
-		private static Uri GandalanBaseUrlToClient { 
+		private static Uri TorberioBaseUrlToClient { 
 			get { 
-				return new Uri (Shared.Config.GandalanBaseUrl);
+				return new Uri (Shared.Config.TorberioBaseUrl);
 			} 
 		}
 
@@ -170,11 +181,11 @@ namespace BribeRen.Communication {
 
         public static WebRequest ConfirmAGB(string AGBToConfirm, Action<string, AGBConfirmationResult, Dictionary<string, object>> resultCallback) {
 
-            string url = new Uri(GandalanBaseUrlToClient, AGBConfirmationUrl).ToString();
+            string url = new Uri(TorberioBaseUrlToClient, AGBConfirmationUrl).ToString();
             var fileToConfirm = Shared.Config.agbFiles[AGBToConfirm];
             
-			string document = fileToConfirm["document_identifier"];
-            string version = fileToConfirm["version"];
+			string document = (string)fileToConfirm["document_identifier"];
+            string version = (string)fileToConfirm["version"];
 
             Dictionary<string, object> content = new Dictionary<string, object>();
             content.Add("Dokument", document);
@@ -182,7 +193,7 @@ namespace BribeRen.Communication {
             content.Add("Zeitstempel", DateTime.UtcNow.ToString("s", CultureInfo.InvariantCulture));
             content.Add("Plattform", Platform);
 
-            var serializedContent = Util.Serialization.Json.Serialize(content);
+            var serializedContent = Json.Serialize(content);
 
             Log.WriteLine(string.Format("{0} {1}: {2}", url, PostMethod, SerializedJsonRequestContentWithHiddenData(content)));
 
@@ -232,7 +243,7 @@ namespace BribeRen.Communication {
 
         private static void ExecuteBackupData(string user, Action<DataBackupResult, string> resultCallback) {
 
-            var url = string.Format("{0}{1}?email={2}", GandalanBaseUrlToClient, "Backup", Uri.EscapeDataString(user));
+            var url = string.Format("{0}{1}?email={2}", TorberioBaseUrlToClient, "Backup", Uri.EscapeDataString(user));
 
             Log.WriteLine(string.Format("{0} {1}", url, PostMethod));
 
@@ -358,11 +369,11 @@ namespace BribeRen.Communication {
             return request;
         }
 
-        public static void SendJson(WebRequest request, Action<Dictionary<string, object>, string, int, Exception> jsonResponse, bool catchNotFound = false, bool catchForbidden = false) {
+        public static void SendJson(WebRequest request, Action<Dictionary<string, dynamic>, string, int, Exception> jsonResponse, bool catchNotFound = false, bool catchForbidden = false) {
             sendWebRequest(request, (originalResponse, statusCode, exception) => {
                 
-                Dictionary<string, object> result = Util.Serialization.Json.Deserialize<Dictionary<string, object>>(originalResponse);
-				Log.WriteLine(string.Format("Response ({0}): {1}", statusCode, Environment.NewLine + Util.Serialization.Json.Serialize(result)));
+                Dictionary<string, dynamic> result = Json.Deserialize<Dictionary<string, dynamic>>(originalResponse);
+				Log.WriteLine(string.Format("Response ({0}): {1}", statusCode, Environment.NewLine + Json.Serialize(result)));
                 jsonResponse(result, originalResponse, statusCode, exception);
             }, catchNotFound, catchForbidden);
         }
@@ -382,8 +393,8 @@ namespace BribeRen.Communication {
         private static void SendJsonWithArrayResponse(WebRequest request, Action<object[], string, int, Exception> jsonResponse, bool catchNotFound = false) {
             sendWebRequest(request, (originalResponse, statusCode, exception) => {
                 
-                Object[] result = Util.Serialization.Json.Deserialize<Object[]>(originalResponse);
-                Log.WriteLine(string.Format("Response ({0}): {1}", statusCode, Environment.NewLine + Util.Serialization.Json.Serialize(result)));
+                Object[] result = Json.Deserialize<Object[]>(originalResponse);
+                Log.WriteLine(string.Format("Response ({0}): {1}", statusCode, Environment.NewLine + Json.Serialize(result)));
                 jsonResponse(result, originalResponse, statusCode, exception);
             }, catchNotFound);
         }
@@ -400,6 +411,8 @@ namespace BribeRen.Communication {
                     }
                 }
 
+                // a non-2xx answer comes as a WebException: take its status code and body
+                response = response ?? (ex as WebException)?.Response;
                 int statusCode = response.HttpStatusCode();
                 string responseString = response != null ? response.ReadResponseString() : null;
 
@@ -448,7 +461,7 @@ namespace BribeRen.Communication {
 				if (eventArgs.Result is Exception) {
 					successCallback.InvokeIfNotNull(WebExtensions.FileDownloadResult.Exception, (Exception)eventArgs.Result);
 				} else {
-					successCallback.InvokeIfNotNull((bool)eventArgs.Result ? WebExtensions.FileDownloadResult.Successful : WebExtensions.FileDownloadResult.Aborted, null);
+					successCallback.InvokeIfNotNull((bool)eventArgs.Result ? WebExtensions.FileDownloadResult.Successful : WebExtensions.FileDownloadResult.UnknownError, null);
 				}
 			};
 
@@ -471,6 +484,51 @@ namespace BribeRen.Communication {
 				Log.WriteLine("Response: " + result);
 				finishedCallback(result, ex);
 			});
+		}
+
+		/// <summary>
+		/// Downloads the file's source to its destination path (creating the folder) in the background; progress is a
+		/// fraction 0..1 (negative: unknown); both callbacks come back on the caller's thread. Abort the returned request to cancel.
+		/// </summary>
+		public static WebRequest DownloadFile(FileDownloadInfo fileInfo, Action<float> progressCallback, Action<FileDownloadResult> resultCallback) {
+			WebRequest request = null;
+			try {
+				var localFilePath = FileSystem.FilePathByCreatingDirectoryOnFilesystemIfNeeded(fileInfo.AbsoluteDestinationPath);
+				request = CreateFileDownloadRequest(fileInfo);
+				request.SendFileRequest(localFilePath, 0, progressCallback, (result, ex) => {
+					var downloadResult = FileDownloadResult.UnknownError;
+					if (result == WebExtensions.FileDownloadResult.Successful) {
+						downloadResult = FileDownloadResult.Successful;
+					} else if (ex is WebException) {
+						downloadResult = ((WebException)ex).Status == WebExceptionStatus.RequestCanceled ? FileDownloadResult.Canceled : FileDownloadResult.ConnectionError;
+					} else if (ex != null) {
+						downloadResult = FileDownloadResult.InternalError;
+					}
+					resultCallback(downloadResult);
+				});
+			} catch (Exception e) {
+				Log.WriteLine(e);
+				resultCallback(e is WebException ? FileDownloadResult.ConnectionError : FileDownloadResult.InternalError);
+			}
+			return request;
+		}
+
+		/// <summary>
+		/// The request for a file download: Bestellfix files from Torberio with the token, relative paths from the
+		/// backend's base url, files without url from the client interface with the credentials, all others from their url.
+		/// </summary>
+		private static WebRequest CreateFileDownloadRequest(FileDownloadInfo fileInfo) {
+			switch (fileInfo.SourceType) {
+				case FileDownloadInfo.FileType.BestellfixFile:
+					return CreateBestellfixRequest(new Uri(TorberioBaseUrlToClient, fileInfo.SourcePath).ToString(), GetMethod);
+				case FileDownloadInfo.FileType.PublicRelative:
+				case FileDownloadInfo.FileType.PrivateHashed:
+					return CreateRequest(string.Format("{0}/{1}", Shared.Config.BaseUrl, fileInfo.SourcePath.TrimStart('/')), GetMethod, null);
+				case FileDownloadInfo.FileType.PrivateRelative:
+					return CreateRequest(fileInfo.SourcePath, PostMethod, Json.Serialize(CreateJsonRequestContentWithEntries(false, fileInfo.SourceUsername, fileInfo.SourcePassword)));
+				default:
+					return CreateRequest(fileInfo.SourcePath, GetMethod, null);
+			}
 		}
 
         #endregion
@@ -502,7 +560,7 @@ namespace BribeRen.Communication {
         }
 
 		public static string AddWebTemplateToDownloadListIfNeeded(Dictionary<string, object> data) {
-			Dictionary<string, object> bootstrapDescription = null;
+			Dictionary<string, dynamic> bootstrapDescription = null;
 
 			string url = null;
 			string version = null;
@@ -512,9 +570,9 @@ namespace BribeRen.Communication {
 			if (data.ContainsKey("bootstrap")) {
 				bootstrapDescription = Json.ToDictionary((dynamic)data["bootstrap"]);
 
-				version = bootstrapDescription.GetOrDefault("version", default(string));
-				publicFileUrl = bootstrapDescription.GetOrDefault("public_file_url", default(string));
-				file_length = bootstrapDescription.GetOrDefault("file_length", default(long), typeof(long));
+				version = (string)bootstrapDescription.GetOrDefault("version", default(string));
+				publicFileUrl = (string)bootstrapDescription.GetOrDefault("public_file_url", default(string));
+				file_length = (long)bootstrapDescription.GetOrDefault("file_length", default(long));
 
 			}
 
@@ -558,12 +616,12 @@ namespace BribeRen.Communication {
 		/// <param name="password">Password in which case the current logged in user is taken for this field</param>
 		public static void BestellfixLogin(Action<BestellfixLoginResult, Dictionary<string, object>, string> resultCallback, string username = null, string password = null) {
 
-			string url = new Uri(GandalanBaseUrlToClient, BestellfixLoginUrl).ToString();
+			string url = new Uri(TorberioBaseUrlToClient, BestellfixLoginUrl).ToString();
 			var content = new Dictionary<string, object>();
 			string user = username;
 			string pass = password;
-			content = CreateBestellfixJsonRequestContentWithEntries(user, pass, Shared.Config.GandalanAppToken);
-            string serializedContent = Util.Serialization.Json.Serialize(content);
+			content = CreateBestellfixJsonRequestContentWithEntries(user, pass, Shared.Config.TorberioAppToken);
+            string serializedContent = Json.Serialize(content);
 			Log.WriteLine(string.Format("{0} {1}: {2}", url, PostMethod, SerializedJsonRequestContentWithHiddenData(content)));
 
 			try {

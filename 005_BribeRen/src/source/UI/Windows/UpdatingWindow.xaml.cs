@@ -362,7 +362,7 @@ namespace BribeRen.UI
             {
                 FileDownloadInfo fileInfo = DownloadOperationList.First;
 
-                if (fileInfo.Operation == FileDownloadInfo.OperationType.Download)
+                if (fileInfo.Operation == FileDownloadInfo.OperationType.Update)
                 {
                     // can be done on background thread, but will always be called on UI thread, as per DownloadFile() documentation
                     Action<float> progressCallback = progress =>

@@ -57,6 +57,10 @@ namespace BribeRen {
             }
         }
 
+        public static JObject Parse(string json) {
+            return JObject.Parse(json);
+        }
+
         public static Dictionary<string, object> ToDictionary(dynamic value) {
             if (value == null) return null;
             Dictionary<string, object> dict = new Dictionary<string, object>(((JContainer)value).Count);
