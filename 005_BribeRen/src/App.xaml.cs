@@ -10,6 +10,7 @@ namespace BribeRen
         protected override void OnStartup(StartupEventArgs e)
         {
             Eldavex.Setup();
+            Eldavex.SetupAppearance();
             base.OnStartup(e);
         }
     }

@@ -17,13 +17,19 @@ namespace BribeRen {
         public static void Setup() {
             Shared.Config = new EldavexConfig();
             Shared.Keys = new EldavexKeys();
-            Shared.Colors = new EldavexColors();
-            Shared.Fonts = new EldavexFonts();
-            Shared.Images = new Images();
             Shared.Dimensions = new Dimensions();
             Shared.Strings = new Strings();
             Shared.UIControls = new UIControls.UIControls();
             UsageTracker.Provider = new SicUsageTracker(Setting("UsageTrackingUrl"));
+        }
+
+        /// <summary>
+        /// The brand's look (WPF colors, fonts and images), apart from Setup because only a WPF runtime can load them.
+        /// </summary>
+        public static void SetupAppearance() {
+            Shared.Colors = new EldavexColors();
+            Shared.Fonts = new EldavexFonts();
+            Shared.Images = new Images();
         }
 
         internal static string Setting(string name) {
