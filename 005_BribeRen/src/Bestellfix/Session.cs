@@ -203,7 +203,7 @@ namespace BribeRen
                     }
 
                     // also save credentials automatically after fail if app version is invalid in case the user wants to force app update
-                    if (status == BribeRen.Communication.Communicator.LoginResultStatus.InvalidAppVersion) {
+                    else if (status == BribeRen.Communication.Communicator.LoginResultStatus.InvalidAppVersion) {
                         Session.User = user;
                         Session.Password = password;
                         Session.ProducerGuid = result.producerGuid;

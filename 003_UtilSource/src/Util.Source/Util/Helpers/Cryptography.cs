@@ -49,6 +49,10 @@ namespace Util
 		public static string Encrypt<T>(string value, string password)
 			where T : SymmetricAlgorithm, new()
 		{
+			if (value == null)
+			{
+				return null;
+			}
 			var vectorBytes = Encoding.ASCII.GetBytes(Vector);
 			var saltBytes = Encoding.ASCII.GetBytes(Salt);
 			var valueBytes = Encoding.UTF8.GetBytes(value);
