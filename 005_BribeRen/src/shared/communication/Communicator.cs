@@ -198,6 +198,8 @@ namespace BribeRen.Communication
                         Model.Database.SetLastUpdateBestellfix(Session.BestellfixLastUpdatesByModule);
                     }
                     Session.BestellfixUpdateAvailable = false;
+                    // the Order view's page loads the downloaded scripts
+                    InjectFinalBestellfixHtml(() => { });
                 };
 
                 resultCallback(bestellfixUpdateResult);
