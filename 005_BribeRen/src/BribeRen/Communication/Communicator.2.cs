@@ -515,7 +515,7 @@ namespace BribeRen.Communication
 					if(loginStatusCode == 200)
 					{
 						InjectFinalBestellfixHtml(() => {
-							resultCallback(UpdateCheckResult.NoUpdateAvailable);
+							resultCallback((bool)loginResult.GetOrDefault("update_available", false) ? UpdateCheckResult.UpdateAvailable : UpdateCheckResult.NoUpdateAvailable);
 						});
 					}
 					else if (loginStatusCode == 426)
