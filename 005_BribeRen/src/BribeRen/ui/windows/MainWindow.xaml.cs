@@ -389,7 +389,7 @@ namespace BribeRen.UI
 
             if (goToStartpage && Session.LoggedIn) {
                 NavigateToStartPage(null);
-            } else if (!loginWindow.SkippingLogin && !Session.BackgroundLoginRunning) {
+            } else if (!Session.LoggedIn && !loginWindow.SkippingLogin && !Session.BackgroundLoginRunning) {
                 Close();
                 if (Application.Current != null) {
                     Application.Current.Shutdown();
