@@ -7,22 +7,8 @@ using Xunit;
 
 namespace Tests
 {
-    public class AccountTests : IDisposable
+    public class AccountTests : ProgramWithBackend
     {
-        private readonly Backend backend = new Backend();
-
-        public AccountTests()
-        {
-            TestProgram.Start();
-            Shared.Config.BaseUrl = backend.Url;
-            Shared.Config.TorberioBaseUrl = backend.Url + "/";
-        }
-
-        public void Dispose()
-        {
-            backend.Dispose();
-        }
-
         private Communicator.PasswordResetResult ResetPassword(string user)
         {
             return TestProgram.Wait<Communicator.PasswordResetResult>(done => Communicator.ResetPassword(user, done));

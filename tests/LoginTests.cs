@@ -7,22 +7,8 @@ using Xunit;
 
 namespace Tests
 {
-    public class LoginTests : IDisposable
+    public class LoginTests : ProgramWithBackend
     {
-        private readonly Backend backend = new Backend();
-
-        public LoginTests()
-        {
-            TestProgram.Start();
-            Shared.Config.BaseUrl = backend.Url;
-            Shared.Config.TorberioBaseUrl = backend.Url + "/";
-        }
-
-        public void Dispose()
-        {
-            backend.Dispose();
-        }
-
         private Communicator.LoginResult Login(string loginResponse, string password = "secret")
         {
             backend.On("POST /v3/clients/login", 200, loginResponse);

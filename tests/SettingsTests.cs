@@ -7,22 +7,8 @@ using Xunit;
 
 namespace Tests
 {
-    public class SettingsTests : IDisposable
+    public class SettingsTests : ProgramWithBackend
     {
-        private readonly Backend backend = new Backend();
-
-        public SettingsTests()
-        {
-            TestProgram.Start();
-            Shared.Config.BaseUrl = backend.Url;
-            Shared.Config.TorberioBaseUrl = backend.Url + "/";
-        }
-
-        public void Dispose()
-        {
-            backend.Dispose();
-        }
-
         [Fact]
         public void TheUpdateCheckAsksTheCatalogueTheExpertSystemAndBestellfixInTurn()
         {

@@ -53,9 +53,29 @@ namespace Tests
     }
 
     /// <summary>
+    /// A test of the program pointed at its own loopback backend.
+    /// </summary>
+    public abstract class ProgramWithBackend : IDisposable
+    {
+        protected readonly Backend backend = new Backend();
+
+        protected ProgramWithBackend()
+        {
+            TestProgram.Start();
+            Shared.Config.BaseUrl = backend.Url;
+            Shared.Config.TorberioBaseUrl = backend.Url + "/";
+        }
+
+        public void Dispose()
+        {
+            backend.Dispose();
+        }
+    }
+
+    /// <summary>
     /// A loopback HTTP server answering the program's requests as the backend would (test data).
     /// </summary>
-    sealed class Backend : IDisposable
+    public sealed class Backend : IDisposable
     {
         public class Request
         {

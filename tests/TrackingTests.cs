@@ -11,20 +11,12 @@ using Xunit;
 
 namespace Tests
 {
-    public class TrackingTests : IDisposable
+    public class TrackingTests : ProgramWithBackend
     {
-        private readonly Backend backend = new Backend();
-
         public TrackingTests()
         {
-            TestProgram.Start();
             Session.User = "anna@example.com";
             Session.Password = "secret";
-        }
-
-        public void Dispose()
-        {
-            backend.Dispose();
         }
 
         /// <summary>Creates the provider as the start does and waits until it has its device id (it sends nothing before).</summary>

@@ -10,20 +10,11 @@ using Xunit;
 
 namespace Tests
 {
-    public class UpdateTests : IDisposable
+    public class UpdateTests : ProgramWithBackend
     {
-        private readonly Backend backend = new Backend();
-
         public UpdateTests()
         {
-            TestProgram.Start();
-            Shared.Config.BaseUrl = backend.Url;
             Session.wipeMediathek = false;
-        }
-
-        public void Dispose()
-        {
-            backend.Dispose();
         }
 
         private string UpdateResponse(string assetId)
@@ -89,7 +80,6 @@ namespace Tests
         [Fact]
         public void TheOrderViewGetsItsPageOnceTheBestellfixFilesAreDownloaded()
         {
-            Shared.Config.TorberioBaseUrl = backend.Url + "/";
             backend.On("GET /Settings", 200, "{\"Waehrung\":\"EUR\"}");
             var script = FileSystem.FilePathByCreatingDirectoryOnFilesystemIfNeeded(Path.Combine(Shared.Config.DataBestellfixFolderPath, "Scripts", "app.js"));
             File.WriteAllText(script, "var app;");

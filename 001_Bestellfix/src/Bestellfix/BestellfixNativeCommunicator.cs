@@ -177,11 +177,9 @@ namespace Prinotor.Bestellfix
         internal static void order(string url, string token, Action<BestellfixNativeRequestResult, string, int> callbackAction)
         {
             Log.WriteLine(string.Format("{0} {1}: {2}", url, "PUT", token));
-            var request = Communicator.CreateBestellfixRequest(url, "PUT", "");
-            request.Timeout = 90000; //1.5 Minutes, the EldavexListener may hangs up for a while
 
             // Send the request and register callbacks.
-            sendRequestWithoutResponse(request, callbackAction);
+            sendRequestWithoutResponse(url, "", callbackAction);
         }
 
         /// <summary>
@@ -191,11 +189,9 @@ namespace Prinotor.Bestellfix
         internal static void orderCancel(string url, string token, Action<BestellfixNativeRequestResult, string, int> callbackAction)
         {
             Log.WriteLine(string.Format("{0} {1}: {2}", url, "PUT", token));
-            var request = Communicator.CreateBestellfixRequest(url, "PUT", "{}");
-            request.Timeout = 90000; //1.5 Minutes, the EldavexListener may hangs up for a while
 
             // Send the request and register callbacks.
-            sendRequestWithoutResponse(request, callbackAction);
+            sendRequestWithoutResponse(url, "{}", callbackAction);
         }
 
         /// <summary>
@@ -205,11 +201,9 @@ namespace Prinotor.Bestellfix
         internal static void orderRequestCustomColorPriceCalculation(string url, string token, Action<BestellfixNativeRequestResult, string, int> callbackAction)
         {
             Log.WriteLine(string.Format("{0} {1}: {2}", url, "PUT", token));
-            var request = Communicator.CreateBestellfixRequest(url, "PUT", "{}");
-            request.Timeout = 90000; //1.5 Minutes, the EldavexListener may hangs up for a while
 
             // Send the request and register callbacks.
-            sendRequestWithoutResponse(request, callbackAction);
+            sendRequestWithoutResponse(url, "{}", callbackAction);
         }
 
         /// <summary>
@@ -219,11 +213,9 @@ namespace Prinotor.Bestellfix
         internal static void processArchive(string url, string token, Action<BestellfixNativeRequestResult, string, int> callbackAction)
         {
             Log.WriteLine(string.Format("{0} {1}: {2}", url, "PUT", token));
-            var request = Communicator.CreateBestellfixRequest(url, "PUT", "{}");
-            request.Timeout = 90000; //1.5 Minutes, the EldavexListener may hangs up for a while
 
             // Send the request and register callbacks.
-            sendRequestWithoutResponse(request, callbackAction);
+            sendRequestWithoutResponse(url, "{}", callbackAction);
         }
 
         /// <summary>
@@ -233,11 +225,9 @@ namespace Prinotor.Bestellfix
         internal static void processCopy(string url, string token, Action<BestellfixNativeRequestResult, string, int> callbackAction)
         {
             Log.WriteLine(string.Format("{0} {1}: {2}", url, "PUT", token));
-            var request = Communicator.CreateBestellfixRequest(url, "PUT", "{}");
-            request.Timeout = 90000; //1.5 Minutes, the EldavexListener may hangs up for a while
 
             // Send the request and register callbacks.
-            sendRequestWithoutResponse(request, callbackAction);
+            sendRequestWithoutResponse(url, "{}", callbackAction);
         }
 
         /// <summary>
@@ -247,11 +237,9 @@ namespace Prinotor.Bestellfix
         internal static void changeOrderType(string url, string token, Action<BestellfixNativeRequestResult, string, int> callbackAction)
         {
             Log.WriteLine(string.Format("{0} {1}: {2}", url, "PUT", token));
-            var request = Communicator.CreateBestellfixRequest(url, "PUT", "{}");
-            request.Timeout = 90000; //1.5 Minutes, the EldavexListener may hangs up for a while
 
             // Send the request and register callbacks.
-            sendRequestWithoutResponse(request, callbackAction);
+            sendRequestWithoutResponse(url, "{}", callbackAction);
         }
 
         /// <summary>
@@ -342,10 +330,13 @@ namespace Prinotor.Bestellfix
             return true;
         }
 
-        private static void sendRequestWithoutResponse(WebRequest request, Action<BestellfixNativeRequestResult, string, int> callbackAction)
+        private static void sendRequestWithoutResponse(string url, string content, Action<BestellfixNativeRequestResult, string, int> callbackAction)
         {
             try
             {
+                var request = Communicator.CreateBestellfixRequest(url, "PUT", content);
+                request.Timeout = 90000; //1.5 Minutes, the EldavexListener may hangs up for a while
+
                 // Send the request and register callbacks.
                 Communicator.SendRequest(
                     request,
@@ -513,7 +504,7 @@ namespace Prinotor.Bestellfix
             try
             {
                 string orderListItemJsonString = orderListItemJson.ToString();
-                var orderListJObject = BribeRen.Json.Deserialize<Newtonsoft.Json.Linq.JObject>(orderListItemJsonString);
+                var orderListJObject = Newtonsoft.Json.JsonConvert.DeserializeObject<Newtonsoft.Json.Linq.JObject>(orderListItemJsonString, new Newtonsoft.Json.JsonSerializerSettings { DateParseHandling = Newtonsoft.Json.DateParseHandling.None });
 
                 orderListItem = new BribeRen.Model.OrderListItem
                 {

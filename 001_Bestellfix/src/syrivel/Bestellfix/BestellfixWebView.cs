@@ -280,7 +280,7 @@ namespace Prinotor.Bestellfix
                     ExecuteJavascript(string.Format("{0}(false,{1},null);", callback, statusCode));
                     return;
                 } 
-                ExecuteJavascript(string.Format("{0}(true,{1},{2});", callback, statusCode ,originalResponse));
+                ExecuteJavascript(string.Format("{0}(true,{1},{2});", callback, statusCode ,string.IsNullOrEmpty(originalResponse) ? "null" : originalResponse));
             };
             BestellfixNativeCommunicator.syncProcesses(url,token,returnValue);
             return (JSValue)true;
