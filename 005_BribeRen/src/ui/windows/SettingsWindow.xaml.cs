@@ -106,13 +106,7 @@ namespace BribeRen.UI
                 logoutButton.Visibility = Visibility.Hidden;
 
             quitAppButton.SetupAsTextButton();
-            quitAppButton.MouseDown += (param0, param1) =>
-            {
-                // closing the main window asks first when the Bestellfix view is active (Shutdown would ignore a cancel)
-                Close();
-                MainWindow.Instance.Close();
-                if (!MainWindow.Instance.IsVisible) Application.Current.Shutdown();
-            };
+            quitAppButton.MouseDown += (param0, param1) => Application.Current.Shutdown();
 
             updateCheckProgressBar.Foreground = Shared.Colors.textColorSecondary.ToSolidColorBrush();
 
