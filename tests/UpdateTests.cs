@@ -25,6 +25,9 @@ namespace Tests
                 "{\"id\":22,\"type\":\"product\",\"title\":\"Dreh-Kipp\",\"file_reference\":\"pages/drehkipp.html\",\"product_category_id\":21,\"guid\":\"G-22\"}," +
                 "{\"id\":23,\"type\":\"item\",\"title\":\"Griff\",\"file_reference\":\"pages/griff.html\",\"item_id\":0}]," +
                 "\"remarks\":{\"new\":[{\"type\":\"product\",\"name\":\"Dreh-Kipp\",\"remark\":\"neu im Sortiment\"}],\"changed\":[]}," +
+                "\"files\":{\"views\":\"files/views.zip\",\"views_length\":300,\"assets\":\"files/docs.zip\",\"assets_length\":400,\"imprint\":\"files/impressum.html\"," +
+                "\"additional_files\":[{\"name\":\"files/extra.css\",\"length\":50}]}," +
+                "\"update\":\"2026-12-01T10:00:00Z\"," +
                 "\"bootstrap\":{\"version\":\"5\",\"public_file_url\":\"" + backend.Url + "/files/template.zip\",\"file_length\":100}}}";
         }
 
@@ -51,15 +54,26 @@ namespace Tests
             Assert.False(File.Exists(oldFile));
             Assert.Equal("neu im Sortiment", Session.RemarksNew.Single().Note);
 
-            Assert.Equal(1, DownloadOperationList.Count);
-            var template = DownloadOperationList.First;
-            Assert.Equal(FileDownloadInfo.OperationType.Update, template.Operation);
-            Assert.Equal(Path.Combine(Shared.Config.WebPagesFolderPath, "template.zip"), template.AbsoluteDestinationPath);
+            // the update's files from the backend into the html folder, and the web template
+            var queued = new List<FileDownloadInfo>();
+            for (; DownloadOperationList.Count > 0; DownloadOperationList.Remove(queued.Last()))
+            {
+                queued.Add(DownloadOperationList.First);
+            }
+            var files = queued.Where(file => file.SourceType == FileDownloadInfo.FileType.PublicRelative && file.Operation == FileDownloadInfo.OperationType.Update).ToList();
+            Assert.Equal(new[] { "files/docs.zip 400", "files/extra.css 50", "files/impressum.html 0", "files/views.zip 300" },
+                files.Select(file => file.SourcePath + " " + file.Length).OrderBy(file => file));
+            Assert.All(files, file => Assert.Equal(Path.Combine(Shared.Config.HtmlFolderPath, Path.GetFileName(file.SourcePath)), file.AbsoluteDestinationPath));
+            Assert.Equal("impressum.html", Database.GetGeneralReferenceValue<string>(GeneralValue.Key.DynamicImpressumFileName));
+            Assert.Equal(Path.Combine(Shared.Config.WebPagesFolderPath, "template.zip"), queued.Single(file => file.SourceType == FileDownloadInfo.FileType.WebTemplate).AbsoluteDestinationPath);
 
             // once UpdatingWindow has downloaded the files
+            Database.SetGeneralValue(GeneralValue.Key.MandatoryUpdateAvailableSince, DateTime.Now.AddDays(-1));
             Session.ActionToPerformAfterUpdateFilesDownload();
             Assert.Equal("5", Database.GetGeneralReferenceValue<string>(GeneralValue.Key.WebTemplateVersion));
-            Assert.NotNull(Database.GetGeneralNullableValue<DateTime>(GeneralValue.Key.LastUpdate));
+            Assert.Equal(new DateTime(2026, 12, 1, 10, 0, 0, DateTimeKind.Utc).ToLocalTime(), Database.GetGeneralNullableValue<DateTime>(GeneralValue.Key.LastUpdate));
+            Assert.Equal(DateTimeKind.Local, Database.GetGeneralNullableValue<DateTime>(GeneralValue.Key.LastUpdate).Value.Kind);
+            Assert.Null(Database.GetGeneralNullableValue<DateTime>(GeneralValue.Key.MandatoryUpdateAvailableSince));
         }
 
         [Fact]

@@ -410,5 +410,53 @@ namespace BribeRen.Communication
 				Session.ExpertUpdateAvailable = false;
 			};
 		}
+
+		/// <summary>
+		/// Queues the files an update answer names under "files" (the views and assets packages, the imprint, privacy
+		/// note and terms of use, the additional files) as downloads from the backend into the html folder, where
+		/// UpdatingWindow unpacks the zip packages; records the imprint, privacy note and terms of use file names.
+		/// </summary>
+		public static void AddUpdateFilesToFileDownloadList(Dictionary<string, object> data)
+		{
+			var files = Json.ToDictionary(DictionaryExtensions.GetOrDefault(data, Parsing.Files));
+			if (files == null)
+			{
+				return;
+			}
+			Func<object, object, string> addFile = (name, length) =>
+			{
+				var path = Convert.ToString(name);
+				if (path.Length == 0)
+				{
+					return null;
+				}
+				DownloadOperationList.Add(new FileDownloadInfo
+				{
+					Operation = FileDownloadInfo.OperationType.Update,
+					SourcePath = path,
+					SourceType = FileDownloadInfo.FileType.PublicRelative,
+					AbsoluteDestinationPath = Path.Combine(Shared.Config.HtmlFolderPath, Path.GetFileName(path)),
+					Length = Convert.ToInt64(length)
+				});
+				return Path.GetFileName(path);
+			};
+			Action<string, GeneralValue.Key> addInfoFile = (key, fileNameKey) =>
+			{
+				var fileName = addFile(DictionaryExtensions.GetOrDefault(files, key), null);
+				if (fileName != null)
+				{
+					Model.Database.SetGeneralValue(fileNameKey, fileName);
+				}
+			};
+			addFile(DictionaryExtensions.GetOrDefault(files, Parsing.Views), DictionaryExtensions.GetOrDefault(files, Parsing.ViewsLength));
+			addFile(DictionaryExtensions.GetOrDefault(files, Parsing.Assets), DictionaryExtensions.GetOrDefault(files, Parsing.AssetsLength));
+			addInfoFile(Parsing.Imprint, GeneralValue.Key.DynamicImpressumFileName);
+			addInfoFile(Parsing.Privacy, GeneralValue.Key.DynamicPrivacyFileName);
+			addInfoFile(Parsing.TermsOfUse, GeneralValue.Key.DynamicTermsOfUseFileName);
+			foreach (var file in Json.Enumerate<Dictionary<string, object>>(DictionaryExtensions.GetOrDefault(files, Parsing.AdditionalFiles)))
+			{
+				addFile(DictionaryExtensions.GetOrDefault(file, Parsing.Name), DictionaryExtensions.GetOrDefault(file, "length"));
+			}
+		}
 	}
 }

@@ -231,7 +231,7 @@ namespace BribeRen.Model
                     && string.Equals(Path.GetFullPath(Path.Combine(Shared.Config.HtmlFolderPath, page.FileReference)), navigatedPath, StringComparison.OrdinalIgnoreCase));
         }
 
-        /// <summary>Stores the "data" of an update response; its LastUpdate and web template version once the update's downloads are done.</summary>
+        /// <summary>Stores the "data" of an update response and queues its files; its LastUpdate (local time) and web template version, and clears the mandatory-update mark, once the update's downloads are done.</summary>
         public static void UpdateDataWithUpdateResultValues(Dictionary<string, object> data, bool wipe)
         {
             if (wipe)
@@ -256,13 +256,10 @@ namespace BribeRen.Model
             Session.RemarksNew = Entity.ParseToList<Remark>(remarks == null ? null : remarks[Parsing.New]);
             Session.RemarksChanged = Entity.ParseToList<Remark>(remarks == null ? null : remarks[Parsing.Changed]);
 
-            data.DoIfGot(Parsing.Imprint, value => SetGeneralValue(GeneralValue.Key.DynamicImpressumFileName, Convert.ToString(value)));
-            data.DoIfGot(Parsing.Privacy, value => SetGeneralValue(GeneralValue.Key.DynamicPrivacyFileName, Convert.ToString(value)));
-            data.DoIfGot(Parsing.TermsOfUse, value => SetGeneralValue(GeneralValue.Key.DynamicTermsOfUseFileName, Convert.ToString(value)));
-
+            Communicator.AddUpdateFilesToFileDownloadList(data);
             string webTemplateVersion = Communicator.AddWebTemplateToDownloadListIfNeeded(data);
-            JToken timestamp = data.GetOrDefault(Parsing.Timestamp) as JToken;
-            DateTime lastUpdate = (timestamp == null ? null : timestamp.ToObject<DateTime?>()) ?? DateTime.UtcNow;
+            JToken updateDate = data.GetOrDefault(Parsing.Update) as JToken;
+            DateTime lastUpdate = (updateDate == null ? null : updateDate.ToObject<DateTime?>())?.ToLocalTime() ?? DateTime.Now;
             Session.ActionToPerformAfterUpdateFilesDownload = () =>
             {
                 if (webTemplateVersion != null)
@@ -270,6 +267,7 @@ namespace BribeRen.Model
                     SetGeneralValue(GeneralValue.Key.WebTemplateVersion, webTemplateVersion);
                 }
                 SetGeneralValue(GeneralValue.Key.LastUpdate, lastUpdate);
+                DeleteGeneralValue(GeneralValue.Key.MandatoryUpdateAvailableSince);
                 Session.UpdateAvailable = false;
             };
         }
