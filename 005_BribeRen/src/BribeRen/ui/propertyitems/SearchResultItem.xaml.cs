@@ -33,17 +33,23 @@ namespace BribeRen.UI
 
             this.MouseDown += delegate(object sender, MouseButtonEventArgs args)
             {
-                Database.TrackShow(this.Entity);
+                Open();
+            };
+        }
 
-                if (!string.IsNullOrWhiteSpace(this.FilePath) && new System.IO.FileInfo(FilePath).Exists)
-                {
-                    MainWindow.Instance.NavigateToFile(FilePath);
-                }
-                else if (this.Entity is Asset)
-                {
-                    MainWindow.Instance.RequestDynamicFile(this.Entity as Asset);
-                }
-            };           
+        /// <summary>Opens the page or document the item names: on a click on the item, or when it is chosen in the search results.</summary>
+        public void Open()
+        {
+            Database.TrackShow(this.Entity);
+
+            if (!string.IsNullOrWhiteSpace(this.FilePath) && new System.IO.FileInfo(FilePath).Exists)
+            {
+                MainWindow.Instance.NavigateToFile(FilePath);
+            }
+            else if (this.Entity is Asset)
+            {
+                MainWindow.Instance.RequestDynamicFile(this.Entity as Asset);
+            }
         }
     }
 }

@@ -182,6 +182,7 @@ namespace BribeRen.UI
 
 		private void HandleResultSelection(int index)
 		{
+			((SearchResultItem)searchResults.Items [index]).Open ();
 			Close ();
 		}
 
