@@ -55,6 +55,12 @@ namespace Awesomium.Core
             ResourceInterceptor = null;
         }
 
+        /// <summary>A session for views; the stand-in's sessions keep nothing.</summary>
+        public static WebSession CreateWebSession(WebPreferences preferences)
+        {
+            return new WebSession();
+        }
+
         /// <summary>Called by every new view: the first one after Initialize starts the core.</summary>
         internal static void ViewCreated()
         {
@@ -68,17 +74,13 @@ namespace Awesomium.Core
 
     public class WebSession
     {
-        internal readonly HashSet<Uri> Cache = new HashSet<Uri>();
-        internal readonly WebPreferences Preferences;
-
-        public WebSession(WebPreferences preferences = null)
+        internal WebSession()
         {
-            Preferences = preferences;
         }
 
+        /// <summary>The stand-in's views load into no cache: there is nothing to clear.</summary>
         public void ClearCache()
         {
-            Cache.Clear();
         }
     }
 

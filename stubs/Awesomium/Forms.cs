@@ -1,6 +1,7 @@
 // Stand-in for the Awesomium browser engine, which is not rebuilt; written from the callers in this repository.
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using System.Windows.Forms;
 using Awesomium.Core;
 
@@ -11,9 +12,11 @@ namespace Awesomium.Windows.Forms
         private readonly Dictionary<string, JSObject> globalObjects = new Dictionary<string, JSObject>();
         private Uri source;
         private bool processCreated;
+        private readonly SynchronizationContext context;
 
         public WebControl()
         {
+            context = SynchronizationContext.Current;
             WebCore.ViewCreated();
         }
 
@@ -23,16 +26,21 @@ namespace Awesomium.Windows.Forms
         public event EventHandler<LoadingFrameFailedEventArgs> LoadingFrameFailed;
         public event JavascriptMessageEventHandler JavascriptMessage;
 
-        public WebSession WebSession { get; set; } = new WebSession();
+        public WebSession WebSession { get; set; }
 
         public bool IsDocumentReady { get; private set; }
 
-        /// <summary>Setting it loads the page: ProcessCreated (first time only), LoadingFrame, then LoadingFrameComplete unless the ResourceInterceptor cancels the request.</summary>
+        /// <summary>Setting it loads the page: ProcessCreated (first time only); after the setter has returned, on the view's thread, LoadingFrame, then LoadingFrameComplete unless the ResourceInterceptor cancels the request. A javascript: address runs as script in the current page.</summary>
         public Uri Source
         {
             get { return source; }
             set
             {
+                if (value.Scheme == "javascript")
+                {
+                    ExecuteJavascript(value.OriginalString.Substring("javascript:".Length));
+                    return;
+                }
                 Uri previous = source;
                 source = value;
                 if (!processCreated)
@@ -44,30 +52,30 @@ namespace Awesomium.Windows.Forms
             }
         }
 
+        /// <summary>Loads as an engine does: later, through the synchronization context of the thread that created the view.</summary>
         private void Load(Uri previous)
         {
             Uri url = source;
-            LoadingFrame?.Invoke(this, new FrameEventArgs(url));
-            var request = new ResourceRequest(url);
-            WebCore.ResourceInterceptor?.OnRequest(request);
-            if (request.Cancelled)
+            context.Post(state =>
             {
-                if (source == url)
-                    source = previous;
-                return;
-            }
-            WebSession.Cache.Add(url);
-            IsDocumentReady = true;
-            LoadingFrameComplete?.Invoke(this, new FrameEventArgs(url));
+                LoadingFrame?.Invoke(this, new FrameEventArgs(url));
+                var request = new ResourceRequest(url);
+                WebCore.ResourceInterceptor?.OnRequest(request);
+                if (request.Cancelled)
+                {
+                    if (source == url)
+                        source = previous;
+                    return;
+                }
+                IsDocumentReady = true;
+                LoadingFrameComplete?.Invoke(this, new FrameEventArgs(url));
+            }, null);
         }
 
         public void Reload(bool ignoreCache)
         {
-            if (source == null)
-                return;
-            if (ignoreCache)
-                WebSession.Cache.Remove(source);
-            Load(source);
+            if (source != null)
+                Load(source);
         }
 
         /// <summary>The stand-in runs no script: it writes it to standard output.</summary>

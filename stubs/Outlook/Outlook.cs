@@ -7,13 +7,13 @@ namespace Microsoft.Office.Interop.Outlook
 {
     public enum OlAttachmentType
     {
-        olByValue = 1
+        olByValue
     }
 
     public enum OlMailRecipientType
     {
-        olTo = 1,
-        olCC = 2
+        olTo,
+        olCC
     }
 
     public class Application

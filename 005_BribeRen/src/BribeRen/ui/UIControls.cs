@@ -33,7 +33,7 @@ namespace BribeRen.UIControls
                 webView = new WebControl();
                 break;
             }
-            webView.WebSession = new WebSession(webPreferences);
+            webView.WebSession = WebCore.CreateWebSession(webPreferences);
             return webView;
         }
 
