@@ -10,13 +10,8 @@ using Xunit;
 
 namespace Tests
 {
-    public class AssetMailListTests
+    public class AssetMailListTests : ProgramTest
     {
-        public AssetMailListTests()
-        {
-            TestProgram.Start();
-        }
-
         /// <summary>A list as AssetMailListControl creates it, with recipients as AssetMailListDetailControl saves them.</summary>
         private static AssetMailList SavedList(string attachmentFileReference)
         {

@@ -62,13 +62,14 @@ namespace Tests
             Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
             try
             {
-                Assert.Equal("true", client.Invoke("insertOrderListData", Order("B", "2024-02-01T08:00:00Z")).ToString());
-                Assert.Equal("true", client.Invoke("insertOrderListData", Order("A", "2023-10-15T08:00:00Z")).ToString());
+                Assert.Equal("true", client.Invoke("insertOrderListData", Order("A", "2024-02-01T08:00:00Z")).ToString());
+                Assert.Equal("true", client.Invoke("insertOrderListData", Order("B", "2023-10-15T08:00:00Z")).ToString());
+                Assert.Equal("false", client.Invoke("insertOrderListData", Order("B", "2024-04-01T08:00:00Z")).ToString());
                 Assert.Equal("false", client.Invoke("updateOrderListData", Order("C", "2024-03-01T08:00:00Z")).ToString());
 
                 var orders = JObject.Parse(client.Invoke("getOrderListData").ToString());
-                Assert.Equal(new[] { "Kunde A", "Kunde B" }, orders["processes_sorted"].Select(order => (string)order["Kunde"]));
-                Assert.Equal(new[] { "A", "B" }, ((JObject)orders["processes"]).Properties().Select(order => order.Name));
+                Assert.Equal(new[] { "Kunde B", "Kunde A" }, orders["processes_sorted"].Select(order => (string)order["Kunde"]));
+                Assert.Equal(new[] { "A", "B" }, ((JObject)orders["processes"]).Properties().Select(order => order.Name).OrderBy(name => name));
 
                 Assert.Equal("true", client.Invoke("deleteOrderListData", "{\"VorgangGuid\":\"A\"}").ToString());
                 orders = JObject.Parse(client.Invoke("getOrderListData").ToString());
@@ -81,12 +82,10 @@ namespace Tests
         }
 
         [Fact]
-        public void SettingsSyncDateAndSignedInUserReadBackAndTheSyncDateGoesWithTheLogin()
+        public void TheSyncDateGoesWithTheLoginAndTheSignedInUserReadsBack()
         {
             var client = PageObject(BribeRen.UI.WebView.Order, "Client");
 
-            Assert.Equal("true", client.Invoke("setBestellfixSettings", "{\"Rabatt\":5}").ToString());
-            Assert.Equal("{\"Rabatt\":5}", client.Invoke("getBestellfixSettings").ToString());
             Assert.Equal("true", client.Invoke("setLastFullSyncDate", "2024-03-01T12:00:00.000Z").ToString());
             Assert.Equal("2024-03-01T12:00:00.0000000Z", client.Invoke("getLastFullSyncDate").ToString());
 

@@ -7,13 +7,8 @@ using Xunit;
 
 namespace Tests
 {
-    public class ClientUpdateTests
+    public class ClientUpdateTests : ProgramTest
     {
-        public ClientUpdateTests()
-        {
-            TestProgram.Start();
-        }
-
         [Fact]
         public void ANewClientIsQueuedIntoTheUpdateFolderAndUnpacksThereForTheUpdater()
         {

@@ -5,11 +5,10 @@ using Xunit;
 
 namespace Tests
 {
-    public class LocalContentTests
+    public class LocalContentTests : ProgramTest
     {
         public LocalContentTests()
         {
-            TestProgram.Start();
             CustomLocalContentManager.Shared = new CustomLocalContentManager();
         }
 

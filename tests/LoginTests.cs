@@ -23,6 +23,7 @@ namespace Tests
             Assert.Equal(Communicator.LoginResultStatus.NotAuthorized, result.loginResultStatus);
             Assert.Equal("Falsches Passwort", result.UserMessage());
             Assert.False(Session.LoggedIn);
+            Assert.Equal(false, Database.GetGeneralNullableValue<bool>(GeneralValue.Key.HasBeenLoggedInBeforeClosingApp));
             Assert.False(Session.SavedCredentialsExist);
             Assert.Contains("\"password\": \"secret\"", backend.Last("POST /v3/clients/login").Body);
         }

@@ -15,30 +15,8 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>
-    /// Wires the program as its start does (App and the first lines of MainWindow), on a new user folder.
-    /// </summary>
     static class TestProgram
     {
-        public static string Start()
-        {
-            // Mono puts LocalApplicationData, the parent of the user folder, under XDG_DATA_HOME.
-            var dataHome = Path.Combine(Path.GetTempPath(), "prinotor-tests", Guid.NewGuid().ToString());
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
-            Eldavex.Setup();
-            Cryptography.Setup(Shared.Keys.CryptographySalt, Shared.Keys.CryptographyVector);
-            FileLog.Setup(Shared.Config.LogFilePath);
-            Database.Initialize();
-            // WMI does not exist on Mono: store the device id the way Session does after generating it.
-            Database.SetGeneralValue(GeneralValue.Key.DeviceId, Cryptography.Encrypt("TESTDEVICE", Shared.Keys.DeviceIdEncryptionKey));
-            Session.User = null;
-            Session.Password = null;
-            Session.ProducerGuid = null;
-            Session.BestellfixToken = null;
-            DownloadOperationList.Clear();
-            return Shared.Config.UserFolderPath;
-        }
-
         /// <summary>Starts an asynchronous call of the program and waits for its callback.</summary>
         public static T Wait<T>(Action<Action<T>> call)
         {
@@ -53,22 +31,59 @@ namespace Tests
     }
 
     /// <summary>
+    /// A test of the program wired as its start does (App and the first lines of MainWindow), on a new user folder
+    /// that is removed when the test ends.
+    /// </summary>
+    public abstract class ProgramTest : IDisposable
+    {
+        private readonly string dataHome = Path.Combine(Path.GetTempPath(), "prinotor-tests", Guid.NewGuid().ToString());
+
+        protected ProgramTest()
+        {
+            // Mono puts LocalApplicationData, the parent of the user folder, under XDG_DATA_HOME.
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
+            Eldavex.Setup();
+            Cryptography.Setup(Shared.Keys.CryptographySalt, Shared.Keys.CryptographyVector);
+            FileLog.Setup(Shared.Config.LogFilePath);
+            Database.Initialize();
+            // WMI does not exist on Mono: store the device id the way Session does after generating it.
+            Database.SetGeneralValue(GeneralValue.Key.DeviceId, Cryptography.Encrypt("TESTDEVICE", Shared.Keys.DeviceIdEncryptionKey));
+            // what the test before left in Session's static state
+            Session.User = null;
+            Session.Password = null;
+            Session.ProducerGuid = null;
+            Session.BestellfixToken = null;
+            Session.BestellfixTokenExpiryDate = null;
+            Session.LoggedIn = false;
+            Session.ProducersForLogin = null;
+            Session.wipeMediathek = Session.wipeExpert = Session.wipeBestellfix = Session.wipeBestellfixOrders = false;
+            Session.ActionToPerformAfterUpdateFilesDownload = Session.ActionToPerformAfterExpertFilesDownload = Session.ActionToPerformAfterBestellfixFilesDownload = null;
+            DownloadOperationList.Clear();
+        }
+
+        public virtual void Dispose()
+        {
+            Directory.Delete(dataHome, true);
+        }
+    }
+
+    /// <summary>
     /// A test of the program pointed at its own loopback backend.
     /// </summary>
-    public abstract class ProgramWithBackend : IDisposable
+    public abstract class ProgramWithBackend : ProgramTest
     {
         protected readonly Backend backend = new Backend();
 
         protected ProgramWithBackend()
         {
-            TestProgram.Start();
             Shared.Config.BaseUrl = backend.Url;
             Shared.Config.TorberioBaseUrl = backend.Url + "/";
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             backend.Dispose();
+            base.Dispose();
         }
     }
 

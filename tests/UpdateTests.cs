@@ -12,11 +12,6 @@ namespace Tests
 {
     public class UpdateTests : ProgramWithBackend
     {
-        public UpdateTests()
-        {
-            Session.wipeMediathek = false;
-        }
-
         private string UpdateResponse(string assetId)
         {
             return "{\"data\":{\"deleted\":[\"3\"]," +

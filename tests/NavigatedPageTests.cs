@@ -8,13 +8,8 @@ using Xunit;
 
 namespace Tests
 {
-    public class SearchTests
+    public class NavigatedPageTests : ProgramTest
     {
-        public SearchTests()
-        {
-            TestProgram.Start();
-        }
-
         [Fact]
         public void TheNavigatedPageIsFoundByItsFileAndItsShowEventQueued()
         {
