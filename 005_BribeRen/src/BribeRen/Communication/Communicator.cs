@@ -430,15 +430,16 @@ namespace BribeRen.Communication
 				{
 					return null;
 				}
+				var fileName = Path.GetFileName(path);
 				DownloadOperationList.Add(new FileDownloadInfo
 				{
 					Operation = FileDownloadInfo.OperationType.Update,
 					SourcePath = path,
 					SourceType = FileDownloadInfo.FileType.PublicRelative,
-					AbsoluteDestinationPath = Path.Combine(Shared.Config.HtmlFolderPath, Path.GetFileName(path)),
+					AbsoluteDestinationPath = Path.Combine(Shared.Config.HtmlFolderPath, fileName),
 					Length = Convert.ToInt64(length)
 				});
-				return Path.GetFileName(path);
+				return fileName;
 			};
 			Action<string, GeneralValue.Key> addInfoFile = (key, fileNameKey) =>
 			{
