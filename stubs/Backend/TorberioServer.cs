@@ -9,12 +9,25 @@ using Newtonsoft.Json.Linq;
 namespace Backend
 {
     /// <summary>
-    /// The Torberio requests ({TorberioBaseUrl}...). The sign-in issues a token; UpdateInfo, Settings, StaticFile and the terms
-    /// confirmation need it. bestellfix/settings.json is the Bestellfix settings, bestellfix/static/ holds the static files.
+    /// The Torberio requests ({TorberioBaseUrl}...). The sign-in issues a token; UpdateInfo, Settings, StaticFile, the modules and
+    /// the terms confirmation need it. bestellfix/settings.json is the Bestellfix settings, bestellfix/static/ holds the static files,
+    /// bestellfix/modules/ the modules' data, one file {module}.json each.
     /// </summary>
     class TorberioServer
     {
         private static readonly string[] Modules = { "ProduktFamilien", "ProduktGruppen", "KatalogArtikel", "Varianten", "UI", "WerteListen", "Farben", "FarbKuerzel", "Oberflaechen", "Scripts", "FarbGruppen" };
+
+        /// <summary>The module each path serves; one ProduktGruppe request brings the product families, variants and UI too.</summary>
+        private static readonly Dictionary<string, string> ModulePaths = new Dictionary<string, string>
+        {
+            { "Artikel", "KatalogArtikel" },
+            { "WerteListe", "WerteListen" },
+            { "ProduktGruppe", "ProduktGruppen" },
+            { "Farben", "Farben" },
+            { "FarbKuerzel", "FarbKuerzel" },
+            { "Oberflaeche", "Oberflaechen" },
+            { "FarbGruppen", "FarbGruppen" }
+        };
 
         private readonly Data data;
         private readonly string baseUrl;
@@ -35,7 +48,8 @@ namespace Backend
             {
                 return null;
             }
-            string path = method + " " + url.Substring(baseUrl.Length);
+            string name = url.Substring(baseUrl.Length);
+            string path = method + " " + name;
             switch (path)
             {
                 case "POST Login/Authenticate":
@@ -52,7 +66,11 @@ namespace Backend
                 case "POST ZustimmungsInfo":
                     break;
                 default:
-                    return null;
+                    if (method != "GET" || !ModulePaths.ContainsKey(name))
+                    {
+                        return null;
+                    }
+                    break;
             }
             if (token == null || !tokens.Contains(token))
             {
@@ -66,9 +84,12 @@ namespace Backend
                     return Answer.Json(200, data.Read(Path.Combine("bestellfix", "settings.json")));
                 case "GET StaticFile":
                     return StaticFile(query["name"], query["lastUpdate"]);
-                default:
+                case "POST ZustimmungsInfo":
                     Console.WriteLine("terms confirmed: {0} {1} {2}", request["Dokument"], request["Version"], request["Zeitstempel"]);
                     return Answer.Json(200, request);
+                default:
+                    string file = ModuleFile(ModulePaths[name]);
+                    return File.Exists(file) ? Answer.File(File.ReadAllBytes(file), file) : null;
             }
         }
 
@@ -85,17 +106,24 @@ namespace Backend
             return Answer.Json(200, new { Token = token, Expires = DateTime.UtcNow.AddDays(1) });
         }
 
-        /// <summary>Each module's latest change: the static files' for Scripts; the data holds no other module, whose date is the minimum.</summary>
+        /// <summary>Each module's latest change: its file's, the static files' for Scripts, the minimum date for a module without data.</summary>
         private Answer UpdateInfo()
         {
             DateTime none = DateTime.SpecifyKind(DateTime.MinValue, DateTimeKind.Utc);
             var info = new JObject();
             foreach (string module in Modules)
             {
-                info[module] = none;
+                info[module] = File.Exists(ModuleFile(module)) ? Data.Date(ModuleFile(module)) : none;
             }
             info["Scripts"] = StaticFiles().Select(path => Data.Date(path)).DefaultIfEmpty(none).Max();
             return Answer.Json(200, info);
+        }
+
+        /// <summary>The module's file; the product families, variants and UI are in the product groups' file.</summary>
+        private string ModuleFile(string module)
+        {
+            bool inProductGroups = module == "ProduktFamilien" || module == "Varianten" || module == "UI";
+            return data.PathOf("bestellfix", "modules", (inProductGroups ? "ProduktGruppen" : module) + ".json");
         }
 
         /// <summary>The named static file, or the list of those changed after lastUpdate (all without it).</summary>
