@@ -49,6 +49,13 @@ namespace Tests
             return script.ToString().Trim();
         }
 
+        /// <summary>The program's log so far.</summary>
+        private static string Log()
+        {
+            using (var log = new FileStream(Shared.Config.LogFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                return new StreamReader(log).ReadToEnd();
+        }
+
         private static string Order(string guid, string changed)
         {
             return "{\"VorgangGuid\":\"" + guid + "\",\"AenderungsDatum\":\"" + changed + "\",\"Kunde\":\"Kunde " + guid + "\"}";
@@ -104,6 +111,7 @@ namespace Tests
             Assert.Equal(signIn, client.Invoke("getAuthenticateUser").ToString());
             Assert.Equal("V-42", client.Invoke("getVipNumber").ToString());
             Assert.Equal("token-1", Session.BestellfixToken);
+            Assert.DoesNotContain("token-1", Log());
         }
 
         [Fact]
@@ -121,6 +129,10 @@ namespace Tests
 
             // nothing listens on port 9 (the test settings' hub)
             Assert.Equal("onCancel(false,\"null\");", Callback(() => client.Invoke("orderCancel", "http://127.0.0.1:9/Vorgang/Storno", "onCancel")));
+            Assert.DoesNotContain("token-1", Log());
+
+            // the page's external links open in the browser: no local program
+            Assert.Equal("false", client.Invoke("openExternalBrowser", "/bin/true").ToString());
         }
 
         [Fact]

@@ -22,7 +22,7 @@ namespace Prinotor.Bestellfix
         /// <param name="url">Request url</param>
         internal static void RequestPrintPdf(string url, string token, Action<BestellfixNativeRequestResult> callbackAction)
         {
-            Log.WriteLine(string.Format("{0} {1}: {2}", url, "POST", token));
+            Log.WriteLine(string.Format("{0} {1}", url, "POST"));
             try
             {
                 var request = Communicator.CreateBestellfixRequest(url, "POST", "");
@@ -66,7 +66,7 @@ namespace Prinotor.Bestellfix
         /// <param name="url">Request url</param>
         internal static void DownloadPrintPdf(string url, string token, string targetFile, Action<BestellfixNativeRequestResult> callbackAction)
         {
-            Log.WriteLine(string.Format("{0} {1}: {2}", url, "GET", token));
+            Log.WriteLine(string.Format("{0} {1}", url, "GET"));
             int tries = 15;
             int i = 0;
             Action downloadPdfAction = null;
@@ -134,7 +134,7 @@ namespace Prinotor.Bestellfix
         /// <param name="url">Request url</param>
         internal static void syncProcesses(string url, string token, Action<BestellfixNativeRequestResult, string, int> callbackAction)
         {
-            Log.WriteLine(string.Format("{0} {1}: {2}", url, "GET", token));
+            Log.WriteLine(string.Format("{0} {1}", url, "GET"));
             try
             {
                 var request = Communicator.CreateBestellfixRequest(url, "GET", null);
@@ -176,7 +176,7 @@ namespace Prinotor.Bestellfix
         /// <param name="url">Request url</param>
         internal static void order(string url, string token, Action<BestellfixNativeRequestResult, string, int> callbackAction)
         {
-            Log.WriteLine(string.Format("{0} {1}: {2}", url, "PUT", token));
+            Log.WriteLine(string.Format("{0} {1}", url, "PUT"));
 
             // Send the request and register callbacks.
             sendRequestWithoutResponse(url, "", callbackAction);
@@ -188,7 +188,7 @@ namespace Prinotor.Bestellfix
         /// <param name="url">Request url</param>
         internal static void orderCancel(string url, string token, Action<BestellfixNativeRequestResult, string, int> callbackAction)
         {
-            Log.WriteLine(string.Format("{0} {1}: {2}", url, "PUT", token));
+            Log.WriteLine(string.Format("{0} {1}", url, "PUT"));
 
             // Send the request and register callbacks.
             sendRequestWithoutResponse(url, "{}", callbackAction);
@@ -200,7 +200,7 @@ namespace Prinotor.Bestellfix
         /// <param name="url">Request url</param>
         internal static void orderRequestCustomColorPriceCalculation(string url, string token, Action<BestellfixNativeRequestResult, string, int> callbackAction)
         {
-            Log.WriteLine(string.Format("{0} {1}: {2}", url, "PUT", token));
+            Log.WriteLine(string.Format("{0} {1}", url, "PUT"));
 
             // Send the request and register callbacks.
             sendRequestWithoutResponse(url, "{}", callbackAction);
@@ -212,7 +212,7 @@ namespace Prinotor.Bestellfix
         /// <param name="url">Request url</param>
         internal static void processArchive(string url, string token, Action<BestellfixNativeRequestResult, string, int> callbackAction)
         {
-            Log.WriteLine(string.Format("{0} {1}: {2}", url, "PUT", token));
+            Log.WriteLine(string.Format("{0} {1}", url, "PUT"));
 
             // Send the request and register callbacks.
             sendRequestWithoutResponse(url, "{}", callbackAction);
@@ -224,7 +224,7 @@ namespace Prinotor.Bestellfix
         /// <param name="url">Request url</param>
         internal static void processCopy(string url, string token, Action<BestellfixNativeRequestResult, string, int> callbackAction)
         {
-            Log.WriteLine(string.Format("{0} {1}: {2}", url, "PUT", token));
+            Log.WriteLine(string.Format("{0} {1}", url, "PUT"));
 
             // Send the request and register callbacks.
             sendRequestWithoutResponse(url, "{}", callbackAction);
@@ -236,7 +236,7 @@ namespace Prinotor.Bestellfix
         /// <param name="url">Request url</param>
         internal static void changeOrderType(string url, string token, Action<BestellfixNativeRequestResult, string, int> callbackAction)
         {
-            Log.WriteLine(string.Format("{0} {1}: {2}", url, "PUT", token));
+            Log.WriteLine(string.Format("{0} {1}", url, "PUT"));
 
             // Send the request and register callbacks.
             sendRequestWithoutResponse(url, "{}", callbackAction);

@@ -424,6 +424,10 @@ namespace Prinotor.Bestellfix
             string url = (string)e.Arguments[0];
 
             if(url != null && url != "") {
+                Uri uri;
+                if(!Uri.TryCreate(url, UriKind.Absolute, out uri) || (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps)){
+                    return (JSValue)false;
+                }
                 try {
                     Process.Start(url);
                 } catch(Win32Exception win32Exception){

@@ -346,7 +346,7 @@ namespace BribeRen.Communication {
         private static string SerializedJsonRequestContentWithHiddenData(Dictionary<string, object> content) {
             if (content != null) {
                 var secureContent = new Dictionary<string, object>(content);
-                var secureKeys = new string[]{"password", "Password"};
+                var secureKeys = new string[]{"password", "Password", "Token"};
                 foreach (var key in secureKeys) {
                     if (secureContent.ContainsKey(key)) {
                         secureContent[key] = "<hidden>";
@@ -373,7 +373,7 @@ namespace BribeRen.Communication {
             sendWebRequest(request, (originalResponse, statusCode, exception) => {
                 
                 Dictionary<string, dynamic> result = Json.Deserialize<Dictionary<string, dynamic>>(originalResponse);
-				Log.WriteLine(string.Format("Response ({0}): {1}", statusCode, Environment.NewLine + Json.Serialize(result)));
+				Log.WriteLine(string.Format("Response ({0}): {1}", statusCode, Environment.NewLine + SerializedJsonRequestContentWithHiddenData(result)));
                 jsonResponse(result, originalResponse, statusCode, exception);
             }, catchNotFound, catchForbidden);
         }
