@@ -65,7 +65,7 @@ namespace Tests
         {
             StartTracker("http://127.0.0.1:9/statistics");
             UsageTracker.Provider.Track("Show_Product", new Dictionary<string, string> { { "id", "42" } });
-            UsageTracker.Provider.Track("Search", new Dictionary<string, string> { { "term", "fenster" } });
+            UsageTracker.Provider.Track("Search", new Dictionary<string, string> { { "term", "haustür" } });
             Assert.Equal(2, UsageTracker.Provider.EventQueue.Count);
 
             // MainWindow.window_Closing; then the next start loads the queue
@@ -74,7 +74,7 @@ namespace Tests
             StartTracker(backend.Url + "/statistics");
 
             var statistics = Received(2).Select(body => body["statistics"].Single()).ToList();
-            Assert.Equal(new[] { "SearchTerm fenster ", "View Product 42" },
+            Assert.Equal(new[] { "SearchTerm haustür ", "View Product 42" },
                 statistics.Select(s => string.Join(" ", s["type"], s["reference"], s["reference_id"])).OrderBy(s => s));
         }
     }

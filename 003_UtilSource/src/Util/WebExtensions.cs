@@ -93,7 +93,10 @@ namespace Util
 									{
 										localFileStream.Write(buffer, 0, cb);
 										fileLength += cb;
-										worker.ReportProgress((int)(fileLength * 100 / response.ContentLength));
+										if (response.ContentLength > 0)
+										{
+											worker.ReportProgress((int)(fileLength * 100 / response.ContentLength));
+										}
 									}
 								}
 							}

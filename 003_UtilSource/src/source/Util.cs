@@ -64,7 +64,7 @@ namespace Util
         {
             Func<string, string> value = name => arguments[name];
 
-            Func<string, string> encode = s => httpEncoding ? WebUtility.HtmlEncode(s) : s;
+            Func<string, string> encode = s => httpEncoding ? System.Uri.EscapeDataString(s) : s;
 
             var queryParameters = arguments.AllKeys.Where(key => !String.IsNullOrWhiteSpace(value(key)))
                                                    .Select(key => String.Format("{0}={1}", encode(key), encode(arguments[key])));

@@ -17,7 +17,7 @@ namespace Util
 			{
 				if (castAndDefaultIfFails != null)
 				{
-					if (castAndDefaultIfFails.IsAssignableFrom(value.GetType()) == false)
+					if (value == null || castAndDefaultIfFails.IsAssignableFrom(value.GetType()) == false)
 					{
 						return defaultValue;
 					}

@@ -19,8 +19,10 @@ namespace Util
 
 			Log.WriteLine(uri);
 
-			var process = new Process { StartInfo = { FileName = uri } };
-			process.Start();
+			using (var process = new Process { StartInfo = { FileName = uri } })
+			{
+				process.Start();
+			}
 		}
 	}
 }

@@ -28,8 +28,11 @@ namespace Util
 
 		public static String ToMD5(this String s)
 		{
-			var md5 = MD5.Create();
-			var hash = md5.ComputeHash(Encoding.UTF8.GetBytes(s));
+			byte[] hash;
+			using (var md5 = MD5.Create())
+			{
+				hash = md5.ComputeHash(Encoding.UTF8.GetBytes(s));
+			}
 			var sBuilder = new StringBuilder();
 
 			for (int i = 0; i < hash.Length; i++)
