@@ -125,6 +125,10 @@ namespace Updater
                      {
                          System.Windows.MessageBox.Show(Properties.Resources.FailedToKillAppMessage);
                      }
+                     else if (args.Error != null)
+                     {
+                         System.Windows.MessageBox.Show(args.Error.Message);
+                     }
                      Close();
                  };
                  backgroundWorker.RunWorkerAsync(); // Start Updating!
