@@ -176,7 +176,7 @@ namespace BribeRen
                 BribeRen.Communication.Communicator.LoginResultStatus status = result.loginResultStatus;
                 LoggedIn = status == BribeRen.Communication.Communicator.LoginResultStatus.Successful;
                 
-                Database.SetGeneralValue<bool>(GeneralValue.Key.HasBeenLoggedInBeforeClosingApp, true);
+                if (LoggedIn) Database.SetGeneralValue<bool>(GeneralValue.Key.HasBeenLoggedInBeforeClosingApp, true);
 
                 List<BribeRen.Model.Producer> producers = result.producers;
                 if (LoggedIn) {

@@ -299,8 +299,10 @@ namespace BribeRen.Communication {
                         while ((bytesRead = remoteStream.Read(buffer, 0, buffer.Length)) > 0) {
                             localFile.Write(buffer, 0, bytesRead);
                             totalBytesRead += bytesRead;
-                            var percentage = (int) (totalBytesRead*100/response.ContentLength);
-                            worker.ReportProgress(percentage);
+                            if (response.ContentLength > 0) {
+                                var percentage = (int) (totalBytesRead*100/response.ContentLength);
+                                worker.ReportProgress(percentage);
+                            }
                         }
                     }
                     eventArgs.Result = true; //Success

@@ -153,6 +153,9 @@ namespace BribeRen.UI
                     Database.DeleteEntityWithId<MailAttachment>(assetMailListAttachment.Id);
                     assetMailListAttachments.Remove(assetMailListAttachment);
                     UpdateListOnDelete(itemControl);
+                    assetMailListAttachmentsSize = 0;
+                    assetMailListAttachments.ForEach(addAttachmentSize);
+                    displayAttachmentSizeWarning();
                 }
             };
 

@@ -58,7 +58,7 @@ namespace BribeRen.UI
 
                 folderNameTextBox.KeyDown += (sender, args) =>
                 {
-                    if ((args.Key == Key.Return) || (args.Key == Key.Return))
+                    if (((args.Key == Key.Return) || (args.Key == Key.Return)) && okButton.IsEnabled)
                     {
                         DialogResult = true;
                     }

@@ -46,7 +46,7 @@ namespace BribeRen.UsageTracking
                             var paramStrings = parameters64Value.Base64Decode().Split(new [] { ";" }, StringSplitOptions.RemoveEmptyEntries);
                             foreach (var paramString in paramStrings)
                             {
-                                var paramKeyValue = paramString.Split(new [] { "=" }, StringSplitOptions.None);
+                                var paramKeyValue = paramString.Split(new [] { "=" }, 2, StringSplitOptions.None);
                                 if (paramKeyValue.Length >= 2)
                                 {
                                     var key = paramKeyValue[0];

@@ -27,6 +27,8 @@ namespace BribeRen.UsageTracking
             {
                 parameters = Uri.EscapeDataString(parameters);
                 if ( parameters.Length > 500 ) parameters = parameters.Substring(0, 500);
+                var lastEscape = parameters.LastIndexOf('%');
+                if ( lastEscape >= 0 && lastEscape > parameters.Length - 3 ) parameters = parameters.Substring(0, lastEscape);
             }
             var parameterPairs = new Dictionary<string, string> 
             { 
