@@ -42,6 +42,14 @@ namespace Tests
                 Assert.Equal("new client", File.ReadAllText(Path.Combine(updateFolder, "Prinotor App 2.0.exe")));
                 Assert.Equal("new library", File.ReadAllText(Path.Combine(updateFolder, "lib", "Util.dll")));
                 Assert.False(File.Exists(download.AbsoluteDestinationPath));
+
+                // the Updater's own new exe goes in place at the next start, also over a leftover of the last time
+                var updater = Path.Combine(updateFolder, "Updater.exe");
+                File.WriteAllText(updater, "old updater");
+                File.WriteAllText(updater + "_new", "new updater");
+                File.WriteAllText(updater + "_old", "older updater");
+                FileSystem.ApplyNewFile(updater);
+                Assert.Equal("new updater", File.ReadAllText(updater));
             }
         }
     }

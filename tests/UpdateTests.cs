@@ -49,7 +49,8 @@ namespace Tests
             Assert.False(File.Exists(oldFile));
             Assert.Equal("neu im Sortiment", Session.RemarksNew.Single().Note);
 
-            // the update's files from the backend into the html folder, and the web template
+            // the update's files from the backend into the html folder (once, whatever length a second answer gives), and the web template
+            DownloadOperationList.Add(new FileDownloadInfo { SourcePath = "files/views.zip", SourceType = FileDownloadInfo.FileType.PublicRelative, Length = 301 });
             var queued = new List<FileDownloadInfo>();
             for (; DownloadOperationList.Count > 0; DownloadOperationList.Remove(queued.Last()))
             {

@@ -139,7 +139,7 @@ namespace BribeRen.Communication
 
                                 Action<string, string> addFileDownload = (key, lengthKey) =>
                                 {
-                                    string filePath = files[key];
+                                    string filePath = files != null ? files[key] : null;
                                     if (filePath != null)
                                     {
                                         FileSystem.DirectoryPathByCreatingDirectoryOnFilesystemIfNeeded(Config.HtmlFolderPath);
@@ -223,33 +223,33 @@ namespace BribeRen.Communication
                                 };
 
                                 saveChanges();
-                            }
-                        }
-                    );
 
-                    FileDownloader.Run(
-                        (progressPercentage, userState) =>
-                        {
-                            if ((string)userState == "")
-                            {
-                                resultCallback(CommunicationResult.SmallFileDownloadComplete);
+                                FileDownloader.Run(
+                                    (progressPercentage, userState) =>
+                                    {
+                                        if ((string)userState == "")
+                                        {
+                                            resultCallback(CommunicationResult.SmallFileDownloadComplete);
+                                        }
+                                    },
+                                    (totalProgress, bytesReceivedInOperation, singleProgress) =>
+                                    {
+                                        ViewModelContainer.LoadingScreenViewModel.UpdateProgressBar(
+                                                    Simple.Format(
+                                                        AppResources.GetString(
+                                                            "data_update_inprogress"),
+                                                        totalProgress),
+                                                        !Config.PrioritizeLocalData ? totalProgress : 0
+                                                        );
+                                    },
+                                    downloadResult =>
+                                    {
+                                        DetermineCommunicationResult(
+                                            downloadResult,
+                                            resultCallback);
+                                    }
+                                );
                             }
-                        },
-                        (totalProgress, bytesReceivedInOperation, singleProgress) =>
-                        {
-                            ViewModelContainer.LoadingScreenViewModel.UpdateProgressBar(
-                                        Simple.Format(
-                                            AppResources.GetString(
-                                                "data_update_inprogress"),
-                                            totalProgress),
-                                            !Config.PrioritizeLocalData ? totalProgress : 0
-                                            );
-                        },
-                        result =>
-                        {
-                            DetermineCommunicationResult(
-                                result,
-                                resultCallback);
                         }
                     );
 

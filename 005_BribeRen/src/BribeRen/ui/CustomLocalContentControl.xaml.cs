@@ -186,7 +186,7 @@ namespace BribeRen.UI {
                 this.itemsListBox.AllowDrop = !isRoot;
                 
                 this.itemsListBox.Items.Clear ();
-                foreach (CustomLocalContentItem item in this.folder.Items) {
+                foreach (CustomLocalContentItem item in this.folder.Items.ToList()) {
                     CustomLocalContentItemControl itemControl = new CustomLocalContentItemControl ();
                     itemControl.Item = item;
 
@@ -243,6 +243,9 @@ namespace BribeRen.UI {
                     this.itemsListBox.Items.Add (itemControl);
 
                     System.Windows.Forms.Application.DoEvents ();       /* Refresh UI to give impression of speediness */
+                    if (!this.itemsListBox.Items.Contains (itemControl)) {
+                        return;                                          /* an Update run while the events were handled has built the list */
+                    }
                 }
             }
         }

@@ -61,6 +61,10 @@ namespace BribeRen {
             try {
                 if (new FileInfo (new_file).Exists) {
                     if (new FileInfo (file).Exists) {
+                        if (new FileInfo (old_file).Exists) {
+                            File.SetAttributes(old_file, FileAttributes.Normal);
+                            File.Delete (old_file);
+                        }
                         File.SetAttributes(file, FileAttributes.Normal);
                         File.Move (file, old_file);
                     }

@@ -44,7 +44,7 @@ namespace BribeRen {
         }
 
         public override int GetHashCode() {
-            return (int)Length;
+            return SourcePath == null ? 0 : SourcePath.GetHashCode();
         }
     }
 }

@@ -40,6 +40,10 @@ namespace BribeRen.Communication {
 							List<Product> productsToAdd = null;
 							List<Item> itemsToAdd = null;
 							List<Asset> assetsToAdd = null;
+							result.DoIfGot("categories", value => categoriesToAdd = Entity.ParseToList<Category>(value));
+							result.DoIfGot("products", value => productsToAdd = Entity.ParseToList<Product>(value));
+							result.DoIfGot("items", value => itemsToAdd = Entity.ParseToList<Item>(value));
+							result.DoIfGot("assets", value => assetsToAdd = Entity.ParseToList<Asset>(value));
 							var patch = new Action(() => {
 								if (categoriesToAdd != null) {
 									Database.CategoryTable.Clear();

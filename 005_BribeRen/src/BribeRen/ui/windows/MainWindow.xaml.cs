@@ -279,7 +279,11 @@ namespace BribeRen.UI
 
         private void openDocument(string documentString)
         {
-            var file = Path.Combine(Shared.Config.HtmlFolderPath, documentString);
+            var file = Path.GetFullPath(Path.Combine(Shared.Config.HtmlFolderPath, documentString));
+
+            if (!file.StartsWith(Path.GetFullPath(Shared.Config.HtmlFolderPath) + Path.DirectorySeparatorChar)) {
+                return;
+            }
 
             if (!new FileInfo(file).Exists) {
                 Log.WriteLine("file does not exist: " + file);
@@ -293,6 +297,10 @@ namespace BribeRen.UI
         {
             var directoryInfo = ProducerHelpImagesAbsolutePath;
             var fullFileName = Path.GetFullPath(Path.Combine(directoryInfo, fileName));
+
+            if (!fullFileName.StartsWith(directoryInfo)) {
+                return;
+            }
 
             if (!new DirectoryInfo(directoryInfo).Exists) {
                 Directory.CreateDirectory(directoryInfo);
@@ -325,6 +333,10 @@ namespace BribeRen.UI
         {
             var directoryInfo = ProducerHelpImagesAbsolutePath;
             var fullFileName = Path.GetFullPath(Path.Combine(directoryInfo, fileName));
+
+            if (!fullFileName.StartsWith(directoryInfo)) {
+                return;
+            }
 
             if (!new FileInfo(fullFileName).Exists) {
                 Log.WriteLine("file does not exist: " + fullFileName);
@@ -566,8 +578,8 @@ namespace BribeRen.UI
 
                 Func<string, bool> isUrlPath = path => path.StartsWith("http://") || path.StartsWith("https://");
 
-                bool hasAccessToken = !asset.PublicFileUrl.IsNullOrEmpty() ||
-                                      !asset.PrivateFileUrl.IsNullOrEmpty();
+                bool hasAccessToken = !asset.PublicFileUrl.IsNullOrWhiteSpace() ||
+                                      !asset.PrivateFileUrl.IsNullOrWhiteSpace();
 
                 var sourceType = asset.IsPublic
                                ? (isUrlPath(asset.PublicFileUrl) ? FileDownloadInfo.FileType.PublicURL

@@ -81,7 +81,7 @@ namespace BribeRen.UI
         private void ConfirmSelectedFolder()
         {
             int selectedIndex = listBox.SelectedIndex;
-            List<CustomLocalContentItem> files = CustomLocalContentManager.Shared.Root.Items;
+            List<CustomLocalContentItem> files = CustomLocalContentManager.Shared.Root.Items.Where(item => item is CustomLocalContentFolder).ToList();
             if (selectedIndex >= 0 && selectedIndex < files.Count)
             {
                 CustomLocalContentItem file = files[selectedIndex];
