@@ -176,10 +176,10 @@ namespace BribeRen
                 BribeRen.Communication.Communicator.LoginResultStatus status = result.loginResultStatus;
                 LoggedIn = status == BribeRen.Communication.Communicator.LoginResultStatus.Successful;
                 
-                if (LoggedIn) Database.SetGeneralValue<bool>(GeneralValue.Key.HasBeenLoggedInBeforeClosingApp, true);
-
                 List<BribeRen.Model.Producer> producers = result.producers;
                 if (LoggedIn) {
+                    Database.SetGeneralValue<bool>(GeneralValue.Key.HasBeenLoggedInBeforeClosingApp, true);
+
                     BribeRen.Model.Producer currentProducer = null;
                     if (producers != null && producers.Count > 0) {
                         currentProducer = producers [0];
