@@ -26,7 +26,7 @@ namespace Prinotor.Bestellfix
             try
             {
                 var request = Communicator.CreateBestellfixRequest(url, "POST", "");
-                request.Timeout = 90000; //1.5 Minutes, the EldavexListener may hangs up for a while
+                request.Timeout = Communicator.BestellfixTimeout; //1.5 Minutes, the EldavexListener may hangs up for a while
 
                 // Send the request and register callbacks.
                 Communicator.SendJson(
@@ -75,7 +75,7 @@ namespace Prinotor.Bestellfix
                     try
                     {
                         var request = Communicator.CreateBestellfixRequest(url, "GET", null);
-                        request.Timeout = 1000 * 60 * 60 * 24; //1 day Timeout
+                        request.Timeout = Communicator.GeneralTimeout; //1 day Timeout
 
                         Communicator.SendFileRequest(request, targetFile, 2000, null,
                             (fileDownloadResult, exception) =>
@@ -138,15 +138,13 @@ namespace Prinotor.Bestellfix
             try
             {
                 var request = Communicator.CreateBestellfixRequest(url, "GET", null);
-                request.Timeout = 90000; //1.5 Minutes, the EldavexListener may hangs up for a while
+                request.Timeout = Communicator.BestellfixTimeout; //1.5 Minutes, the EldavexListener may hangs up for a while
 
                 // Send the request and register callbacks.
                 Communicator.SendRequest(
                     request,
                     (originalResponse, statusCode, exception) =>
                     {
-                        bool successful = (statusCode == 200);
-
                         // Invoke the proxies syncVA callback
                         var syncRequestResult = BestellfixNativeRequestResult.UnknownError;
 
@@ -335,15 +333,13 @@ namespace Prinotor.Bestellfix
             try
             {
                 var request = Communicator.CreateBestellfixRequest(url, "PUT", content);
-                request.Timeout = 90000; //1.5 Minutes, the EldavexListener may hangs up for a while
+                request.Timeout = Communicator.BestellfixTimeout; //1.5 Minutes, the EldavexListener may hangs up for a while
 
                 // Send the request and register callbacks.
                 Communicator.SendRequest(
                     request,
                     (originalResponse, statusCode, exception) =>
                     {
-                        bool successful = (statusCode == 200);
-
                         // Invoke the proxies syncVA callback
                         var syncRequestResult = BestellfixNativeRequestResult.UnknownError;
 
@@ -412,7 +408,7 @@ namespace Prinotor.Bestellfix
             {
                 return false;
             }
-            return BribeRen.Model.Database.insertOrReplaceOrderListItem(orderListItem);;
+            return BribeRen.Model.Database.insertOrReplaceOrderListItem(orderListItem);
         }
 
         /// <summary>
@@ -457,7 +453,7 @@ namespace Prinotor.Bestellfix
                 return false;
             }
 
-            return BribeRen.Model.Database.DeleteOrderListItem<BribeRen.Model.OrderListItem>(vorgangGuid.ToString());
+            return BribeRen.Model.Database.DeleteOrderListItem<BribeRen.Model.OrderListItem>(vorgangGuid);
         }
 
         /// <summary>

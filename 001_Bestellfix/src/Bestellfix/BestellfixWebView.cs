@@ -62,7 +62,7 @@ namespace Prinotor.Bestellfix
                 bestellfixObject.Bind("getOrderListData", false, getOrderListData);
                 bestellfixObject.Bind("getAuthenticateUser", false, getAuthenticateUser);
                 bestellfixObject.Bind("getUUID", false, getUUID);
-                bestellfixObject.Bind("getNativePath", false, getNativDataPath);
+                bestellfixObject.Bind("getNativePath", false, getNativePath);
                 bestellfixObject.Bind("getAppConfiguration", false, getAppConfiguration);
                 bestellfixObject.Bind("setLastFullSyncDate", false, setLastFullSyncDate);
                 bestellfixObject.Bind("getLastFullSyncDate", false, getLastFullSyncDate);
@@ -87,15 +87,11 @@ namespace Prinotor.Bestellfix
 			base.ProcessCreated += OnWebViewProcessCreated;
 
 
-            JavascriptMessageEventHandler OnJavascriptMessage = null;
-            OnJavascriptMessage = (sender, e) =>
+            JavascriptMessage += (sender, e) =>
 			{
                 JSValue arg1 = e.Arguments[0];
                 Log.WriteLine(arg1.ToString(), 0);
 			};
-            JavascriptMessage += (sender, e) => {
-                OnJavascriptMessage(sender, e);
-            };                          
 		}
 
 
@@ -147,13 +143,11 @@ namespace Prinotor.Bestellfix
 
         JSValue getOrderListData(object sender, JavascriptMethodEventArgs e){
 
-            string success = DatabaseAdapter.getOrderListData();
-            return success;
+            return DatabaseAdapter.getOrderListData();
         }
         JSValue getAuthenticateUser(object sender, JavascriptMethodEventArgs e){
 
-            string success = DatabaseAdapter.getAuthenticateUser();
-            return success;
+            return DatabaseAdapter.getAuthenticateUser();
         }
 
         // The VIP number comes with the authenticated user's data; "" when it has none.
@@ -161,22 +155,22 @@ namespace Prinotor.Bestellfix
 
             var authenticatedUser = BribeRen.Json.Deserialize<Newtonsoft.Json.Linq.JObject>(DatabaseAdapter.getAuthenticateUser());
             string vipNumber = authenticatedUser == null ? null : (string)authenticatedUser["VipNummer"];
-            return (JSValue)(vipNumber ?? "");
+            return vipNumber ?? "";
         }
 
         JSValue getUUID(object sender, JavascriptMethodEventArgs e){
 
-            return (JSValue)Device.GenerateFingerPrint().ToMD5();
+            return Device.GenerateFingerPrint().ToMD5();
         }
 
 
-        JSValue getNativDataPath(object sender, JavascriptMethodEventArgs e){
+        JSValue getNativePath(object sender, JavascriptMethodEventArgs e){
 
-            return (JSValue)Shared.Config.DataBestellfixFolderPath;
+            return Shared.Config.DataBestellfixFolderPath;
         }
 
         JSValue getAppConfiguration(object sender, JavascriptMethodEventArgs e){
-            return (JSValue)BribeRen.Shared.Config.GetAppConfiguration();
+            return BribeRen.Shared.Config.GetAppConfiguration();
         }
 
         JSValue setLastFullSyncDate(object sender, JavascriptMethodEventArgs e){
@@ -186,28 +180,28 @@ namespace Prinotor.Bestellfix
                 DatabaseAdapter.setLastFullSyncDate(timestamp);
                 success = true;
             }
-            return (JSValue)success;
+            return success;
         }
 
         JSValue getLastFullSyncDate(object sender, JavascriptMethodEventArgs e){
             string last_updated = DatabaseAdapter.getLastFullSyncDate() ?? "";
 
 
-            return (JSValue)last_updated;
+            return last_updated;
         }
 
         JSValue requestPrintPDF(object sender, JavascriptMethodEventArgs e){
             string url = (string)e.Arguments[0];
             string callback = (string)e.Arguments[1];
-            string token = (string)BribeRen.Session.BestellfixToken;
+            string token = BribeRen.Session.BestellfixToken;
             if(url == null){
-                return (JSValue)false;
+                return false;
             }
             if(callback == null){
-                return (JSValue)false;
+                return false;
             }
             if(token == null){
-                return (JSValue)false;
+                return false;
             }
             Action<BestellfixNativeRequestResult> syncPdfResult = (result) => {
                 if(result != BestellfixNativeRequestResult.Successful) {
@@ -217,24 +211,22 @@ namespace Prinotor.Bestellfix
                 ExecuteJavascript( callback + "(true);");
             };
             BestellfixNativeCommunicator.RequestPrintPdf(url, token, syncPdfResult);
-            return (JSValue)true;
+            return true;
         }
 
         private JSValue openAttachmentItem(object sender, JavascriptMethodEventArgs e)
         {
-            bool urlStreamOpen = openBestellfixPDF(attachmentPDFBaseFolderPath, attachmentPDFBaseFilePath, e);
-            return (JSValue)urlStreamOpen;
+            return openBestellfixPDF(attachmentPDFBaseFolderPath, attachmentPDFBaseFilePath, e);
         }
 
         private JSValue openPrintPDF(object sender, JavascriptMethodEventArgs e)
         {
-            bool urlStreamOpen = openBestellfixPDF(printPDFBaseFolderPath, printPDFBaseFilePath, e);
-            return (JSValue)urlStreamOpen;
+            return openBestellfixPDF(printPDFBaseFolderPath, printPDFBaseFilePath, e);
         }
 
         private JSValue isInternetConnectionAvailable(object sender, JavascriptMethodEventArgs e){
             bool internetIsAvailable = InternetAvailability.InternetIsAvailable();
-            return (JSValue)internetIsAvailable;
+            return internetIsAvailable;
         }
 
 
@@ -250,11 +242,11 @@ namespace Prinotor.Bestellfix
 
             };
             bool requestStarted = BestellfixNativeCommunicator.requestRenewToken(onResult);
-            return (JSValue)requestStarted;
+            return requestStarted;
         }
 
         private JSValue requestDataBackup(object sender, JavascriptMethodEventArgs e){
-            string backupUrl = (string)e.Arguments[0];
+            string userEmail = (string)e.Arguments[0];
             string callback = (string)e.Arguments[1];
             Action<BestellfixNativeRequestResult,string> onResult = (resultEnum, errorMessage) => {
                 if(resultEnum != BestellfixNativeRequestResult.Successful) {
@@ -263,8 +255,8 @@ namespace Prinotor.Bestellfix
                 } 
                 ExecuteJavascript(string.Format("{0}(true);", callback ));
             };
-            bool requestStarted = BestellfixNativeCommunicator.requestDataBackup(backupUrl, onResult);
-            return (JSValue)requestStarted;
+            bool requestStarted = BestellfixNativeCommunicator.requestDataBackup(userEmail, onResult);
+            return requestStarted;
         }
 
         private JSValue syncProcesses(object sender, JavascriptMethodEventArgs e){
@@ -273,7 +265,7 @@ namespace Prinotor.Bestellfix
             string token;
             bool validRequest = validateRequest(e, out url, out callback, out token);
             if(!validRequest){
-                return (JSValue)false;
+                return false;
             }
             Action<BestellfixNativeRequestResult,string, int> returnValue = (result, originalResponse, statusCode) => {
                 if(result != BestellfixNativeRequestResult.Successful) {
@@ -283,7 +275,7 @@ namespace Prinotor.Bestellfix
                 ExecuteJavascript(string.Format("{0}(true,{1},{2});", callback, statusCode ,string.IsNullOrEmpty(originalResponse) ? "null" : originalResponse));
             };
             BestellfixNativeCommunicator.syncProcesses(url,token,returnValue);
-            return (JSValue)true;
+            return true;
         }
 
         private JSValue order(object sender, JavascriptMethodEventArgs e){
@@ -292,7 +284,7 @@ namespace Prinotor.Bestellfix
             string token;
             bool validRequest = validateRequest(e, out url, out callback, out token);
             if(!validRequest){
-                return (JSValue)false;
+                return false;
             }
             Action<BestellfixNativeRequestResult,string, int> returnValue = (result, originalResponse, statusCode) => {
                 string resultString = result == BestellfixNativeRequestResult.Successful ? "true" : "false";
@@ -305,7 +297,7 @@ namespace Prinotor.Bestellfix
                 ExecuteJavascript(command);
             };
             BestellfixNativeCommunicator.order(url,token,returnValue);
-            return (JSValue)true;
+            return true;
         }
 
         private JSValue orderCancel(object sender, JavascriptMethodEventArgs e){
@@ -314,7 +306,7 @@ namespace Prinotor.Bestellfix
             string token;
             bool validRequest = validateRequest(e, out url, out callback, out token);
             if(!validRequest){
-                return (JSValue)false;
+                return false;
             }
             Action<BestellfixNativeRequestResult,string, int> returnValue = (result, originalResponse, statusCode) => {
                 
@@ -328,7 +320,7 @@ namespace Prinotor.Bestellfix
                 ExecuteJavascript(command);
             };
             BestellfixNativeCommunicator.orderCancel(url,token,returnValue);
-            return (JSValue)true;
+            return true;
         }
 
         private JSValue orderRequestCustomColorPriceCalculation(object sender, JavascriptMethodEventArgs e){
@@ -337,7 +329,7 @@ namespace Prinotor.Bestellfix
             string token;
             bool validRequest = validateRequest(e, out url, out callback, out token);
             if(!validRequest){
-                return (JSValue)false;
+                return false;
             }
             Action<BestellfixNativeRequestResult,string, int> returnValue = (result, originalResponse, statusCode) => {
                 
@@ -351,7 +343,7 @@ namespace Prinotor.Bestellfix
                 ExecuteJavascript(command);
             };
             BestellfixNativeCommunicator.orderRequestCustomColorPriceCalculation(url,token,returnValue);
-            return (JSValue)true;
+            return true;
         }
 
         private JSValue processArchive(object sender, JavascriptMethodEventArgs e){
@@ -360,7 +352,7 @@ namespace Prinotor.Bestellfix
             string token;
             bool validRequest = validateRequest(e, out url, out callback, out token);
             if(!validRequest){
-                return (JSValue)false;
+                return false;
             }
             Action<BestellfixNativeRequestResult,string, int> returnValue = (result, originalResponse, statusCode) => {
                 string resultString = result == BestellfixNativeRequestResult.Successful ? "true" : "false";
@@ -373,7 +365,7 @@ namespace Prinotor.Bestellfix
                 ExecuteJavascript(command);
             };
             BestellfixNativeCommunicator.processArchive(url,token,returnValue);
-            return (JSValue)true;
+            return true;
         }
 
         private JSValue processCopy(object sender, JavascriptMethodEventArgs e){
@@ -382,7 +374,7 @@ namespace Prinotor.Bestellfix
             string token;
             bool validRequest = validateRequest(e, out url, out callback, out token);
             if(!validRequest){
-                return (JSValue)false;
+                return false;
             }
             Action<BestellfixNativeRequestResult,string, int> returnValue = (result, originalResponse, statusCode) => {
                 string resultString = result == BestellfixNativeRequestResult.Successful ? "true" : "false";
@@ -395,7 +387,7 @@ namespace Prinotor.Bestellfix
                 ExecuteJavascript(command);
             };
             BestellfixNativeCommunicator.processCopy(url,token,returnValue);
-            return (JSValue)true;
+            return true;
         }
         
         private JSValue changeOrderType(object sender, JavascriptMethodEventArgs e){
@@ -404,7 +396,7 @@ namespace Prinotor.Bestellfix
             string token;
             bool validRequest = validateRequest(e, out url, out callback, out token);
             if(!validRequest){
-                return (JSValue)false;
+                return false;
             }
             Action<BestellfixNativeRequestResult,string, int> returnValue = (result, originalResponse, statusCode) => {
                 string resultString = result == BestellfixNativeRequestResult.Successful ? "true" : "false";
@@ -417,7 +409,7 @@ namespace Prinotor.Bestellfix
                 ExecuteJavascript(command);
             };
             BestellfixNativeCommunicator.changeOrderType(url, token, returnValue);
-            return (JSValue)true;
+            return true;
         }
 
         private JSValue openExternalBrowser(object sender, JavascriptMethodEventArgs e){
@@ -426,7 +418,7 @@ namespace Prinotor.Bestellfix
             if(url != null && url != "") {
                 Uri uri;
                 if(!Uri.TryCreate(url, UriKind.Absolute, out uri) || (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps)){
-                    return (JSValue)false;
+                    return false;
                 }
                 try {
                     Process.Start(url);
@@ -443,20 +435,20 @@ namespace Prinotor.Bestellfix
                 }
             }
 
-            return (JSValue)true;
+            return true;
         }
         
         private JSValue setBestellfixSettings(object sender, JavascriptMethodEventArgs e){
             string settingsString = (string)e.Arguments[0];
             if(settingsString != null && settingsString != "") {
                 DatabaseAdapter.setBestellfixSettings(settingsString);
-                return (JSValue)true;
+                return true;
             }
-            return (JSValue)false;
+            return false;
         }
         
         private JSValue getBestellfixSettings(object sender, JavascriptMethodEventArgs e){
-            return (JSValue)DatabaseAdapter.getBestellfixSettings();
+            return DatabaseAdapter.getBestellfixSettings();
         }
 
 
