@@ -26,13 +26,13 @@ namespace Prinotor.Expertensystem
             email = Session.User;
             if (email == null)
             {
-                string tempEmail4;
-                string tempPass;
-                string tempFName;
-                string tempLName;
-                DateTime? tempLast;
-                Session.LoadCredentials(out  tempEmail4,out  tempPass,out tempFName,out tempLName,out tempLast);
-                email = tempEmail4;
+                string savedEmail;
+                string savedPassword;
+                string savedProducerGuid;
+                string savedToken;
+                DateTime? savedTokenExpiryDate;
+                Session.LoadCredentials(out savedEmail, out savedPassword, out savedProducerGuid, out savedToken, out savedTokenExpiryDate);
+                email = savedEmail;
             }
 
 
@@ -43,19 +43,19 @@ namespace Prinotor.Expertensystem
 
             key = CipherKeyMaker.ComputeHash(Encoding.UTF8.GetBytes(cipherKeyString));
 
-            StringBuilder IV64CharactersStringBuilder = new StringBuilder();
+            StringBuilder ivStringBuilder = new StringBuilder();
 
-            while (IV64CharactersStringBuilder.Length <= 15)
+            while (ivStringBuilder.Length <= 15)
             {
-                IV64CharactersStringBuilder.Append(email);
+                ivStringBuilder.Append(email);
             }
 
 
-            byte[] IV64characterBytes = Encoding.UTF8.GetBytes(IV64CharactersStringBuilder.ToString());
+            byte[] ivStringBytes = Encoding.UTF8.GetBytes(ivStringBuilder.ToString());
 
             iv = new byte[16];
 
-            Array.Copy(IV64characterBytes, 0, iv, 0, 16);
+            Array.Copy(ivStringBytes, 0, iv, 0, 16);
         }
 
         private bool isExpired()
@@ -72,14 +72,11 @@ namespace Prinotor.Expertensystem
         {
             string data;
             // Loop through the given data
-            for (int j = 0, loopTo = dataStrings.Length - 1; j <= loopTo; j++)
+            for (int j = 0; j < dataStrings.Length; j++)
             {
                 data = dataStrings[j];
 
-                {
-                    
-                    data = decryptString(data);
-                }
+                data = decryptString(data);
 
                 // Put data in the return array
                 dataStrings[j] = data;

@@ -28,10 +28,10 @@ namespace Prinotor.Expertensystem
         {
             ProcessCreated += delegate(object sender, WebViewEventArgs e)
             {
-                var myglobal = CreateGlobalJavascriptObject("ExpertSystem");
+                var expertSystemObject = CreateGlobalJavascriptObject("ExpertSystem");
 
-                myglobal.Bind("decryptDataArray", BindingTarget.Object, false, decryptDataArray);
-                myglobal.Bind("isLocalExpertSystem", BindingTarget.Object, false, isLocalExpertSystem);
+                expertSystemObject.Bind("decryptDataArray", BindingTarget.Object, false, decryptDataArray);
+                expertSystemObject.Bind("isLocalExpertSystem", BindingTarget.Object, false, isLocalExpertSystem);
             };
             
         }
@@ -51,7 +51,7 @@ namespace Prinotor.Expertensystem
         }
 
         //  Java Script Call
-        public JSValue decryptData2(object sender, JavascriptMethodEventArgs e)
+        public JSValue decryptSingleData(object sender, JavascriptMethodEventArgs e)
         {
 
             string encdata = (string)e.Arguments[0];
