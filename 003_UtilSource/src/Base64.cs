@@ -7,14 +7,12 @@ namespace Util
 	{
 		public static string Base64Encode(this String s)
 		{
-			var result = Convert.ToBase64String(Encoding.UTF8.GetBytes(s));
-			return result;
+			return Convert.ToBase64String(Encoding.UTF8.GetBytes(s));
 		}
 
 		public static string Base64Decode(this String base64)
 		{
-			var result = Encoding.UTF8.GetString(Convert.FromBase64String(base64));
-			return result;
+			return Encoding.UTF8.GetString(Convert.FromBase64String(base64));
 		}
 	}
 }

@@ -119,7 +119,7 @@ namespace Util
 
 				worker.ProgressChanged += (sender, args) =>
 				{
-					progressCallback.InvokeIfNotNull((float)args.ProgressPercentage * 0.01f);
+					progressCallback.InvokeIfNotNull(args.ProgressPercentage * 0.01f);
 				};
 
 				worker.RunWorkerCompleted += (sender, eventArgs) =>

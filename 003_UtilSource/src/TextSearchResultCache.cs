@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.Specialized;
-using System.Linq;
-using System.Net;
 
 namespace Util
 {
@@ -55,24 +52,6 @@ namespace Util
         public void Clear()
         {
             searchResults.Clear();
-        }
-    }
-
-    public static class UriWithArguments
-    {
-        public static Uri Uri(string uri, NameValueCollection arguments, bool httpEncoding)
-        {
-            Func<string, string> value = name => arguments[name];
-
-            Func<string, string> encode = s => httpEncoding ? System.Uri.EscapeDataString(s) : s;
-
-            var queryParameters = arguments.AllKeys.Where(key => !String.IsNullOrWhiteSpace(value(key)))
-                                                   .Select(key => String.Format("{0}={1}", encode(key), encode(arguments[key])));
-
-            var queryString = String.Join("&", queryParameters);
-
-            var builder = new UriBuilder(uri) { Query = queryString };
-            return builder.Uri;
         }
     }
 }
