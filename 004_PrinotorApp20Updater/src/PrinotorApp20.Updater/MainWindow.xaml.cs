@@ -144,9 +144,9 @@ namespace Updater
             var results = new List<string>();
             try
             {
-                foreach (var directory in Directory.GetFiles(path))
+                foreach (var file in Directory.GetFiles(path))
                 {
-                    results.Add(directory);
+                    results.Add(file);
                 }
                 foreach (var directory in Directory.GetDirectories(path))
                 {
