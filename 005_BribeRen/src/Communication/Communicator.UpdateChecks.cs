@@ -241,7 +241,7 @@ namespace BribeRen.Communication
 								Log.WriteLine("New version availabe and maintenance sound found. Playing sound ...");
 								ThreadPool.QueueUserWorkItem(operation =>
 								{
-									Audio.StationMonitoring.Play(soundPath);
+									Audio.MaintenanceSound.Play(soundPath);
 								});
 							}
 							else
