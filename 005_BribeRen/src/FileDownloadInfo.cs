@@ -36,7 +36,7 @@ namespace BribeRen {
             if (obj is FileDownloadInfo) {
                 var fileDownloadInfo = (FileDownloadInfo)obj;
                 if (fileDownloadInfo.SourcePath.Equals(SourcePath)) {
-                    return ((FileDownloadInfo)obj).SourceType == SourceType;
+                    return fileDownloadInfo.SourceType == SourceType;
                 }
                 return false;
             }

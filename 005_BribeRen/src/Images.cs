@@ -46,7 +46,7 @@ namespace BribeRen
 		#region Image Properties
 		public virtual ImageSource TextButtonBgImageSource
 		{
-			get { var bg1 = "btn_only_background.png"; return this.SourceForImageName(bg1); }
+			get { return this.SourceForImageName("btn_only_background.png"); }
 		}
 		#endregion
 	}

@@ -316,13 +316,13 @@ namespace BribeRen
 
         public static string DefaultUser()
         {
-            string url = Shared.Config.CredentialsFileName;
+            string credentialsFilePath = Shared.Config.CredentialsFileName;
 
-            FileInfo credentialsFile = new FileInfo(url);
+            FileInfo credentialsFile = new FileInfo(credentialsFilePath);
             if (credentialsFile.Exists)
             {
                 string defaultUser = null;
-                string[] data = File.ReadAllLines(url);
+                string[] data = File.ReadAllLines(credentialsFilePath);
 
                 if (data.Length >= 2)
                 {
@@ -377,9 +377,9 @@ namespace BribeRen
                 list.Add (encryptedProducerGuid);
             }
 
-            string url = FileSystem.FilePathByCreatingDirectoryOnFilesystemIfNeeded(Shared.Config.CredentialsFilePath);
+            string credentialsFilePath = FileSystem.FilePathByCreatingDirectoryOnFilesystemIfNeeded(Shared.Config.CredentialsFilePath);
 
-            File.WriteAllLines (url, list);
+            File.WriteAllLines (credentialsFilePath, list);
         }
 
         public static void removeSavedPassword()

@@ -122,7 +122,7 @@ namespace BribeRen.Communication
 						var deleteAssetIds = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(deleteAssets, asset => asset.Id));
 						Log.WriteLine(string.Format("deleting {0} assets which are deprecated or dont match the products", deleteAssets.Count));
 						BribeRen.Model.Database.DeleteEntities(deleteAssets);
-						var deleteDataStr = Json.Serialize((object)deleteAssetIds);
+						var deleteDataStr = Json.Serialize(deleteAssetIds);
 						Log.WriteLine(string.Format("delete data {0}",deleteDataStr));
 						Log.WriteLine(string.Format("delete data {0}",deleteDataStr));
 						resultCallback(UpdateResult.Successful);

@@ -291,7 +291,7 @@ namespace BribeRen.Communication {
                     using (var remoteStream = response.GetResponseStream())
                     using (var localFile = File.Create(localFilename)) {
 
-                        remoteStream.ReadTimeout = 24*60*60*1000; //24 hours
+                        remoteStream.ReadTimeout = Communicator.GeneralTimeout; //24 hours
 
                         var buffer = new byte[8192];
                         int bytesRead;

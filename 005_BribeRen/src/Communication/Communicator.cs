@@ -473,9 +473,9 @@ namespace BribeRen.Communication {
 				if (ex != null && ex.GetType() == typeof(WebException)) {
 					WebException webEx = (WebException)ex;
 					if (webEx.Status == WebExceptionStatus.RequestCanceled) {
-						Log.WriteLine(string.Format("WebExceptionStatus.RequestCanceled. Status {0}: {1}", (((WebException)ex).Status).ToString(), ex.Message));
+						Log.WriteLine(string.Format("WebExceptionStatus.RequestCanceled. Status {0}: {1}", webEx.Status.ToString(), ex.Message));
 					} else {
-						Log.WriteLine(string.Format("WebRequest error. Status {0}: {1}", (((WebException)ex).Status).ToString(), ex.Message));
+						Log.WriteLine(string.Format("WebRequest error. Status {0}: {1}", webEx.Status.ToString(), ex.Message));
 					}
 				} else if (ex != null){
 					Log.WriteLine(ex);
@@ -562,7 +562,7 @@ namespace BribeRen.Communication {
 		public static string AddWebTemplateToDownloadListIfNeeded(Dictionary<string, object> data) {
 			Dictionary<string, dynamic> bootstrapDescription = null;
 
-			string url = null;
+			string pendingVersion = null;
 			string version = null;
 			string publicFileUrl = null;
 			long file_length = 0;
@@ -583,7 +583,7 @@ namespace BribeRen.Communication {
 				bool webTemplateNeedsUpdate = localVersion.IsNullOrWhiteSpace() || !localVersion.Equals(version);
 				if (webTemplateNeedsUpdate) {
 					Log.WriteLine("web template needs update");
-					url = version;
+					pendingVersion = version;
 
 					// List web template if needed
 					FileSystem.DirectoryPathByCreatingDirectoryOnFilesystemIfNeeded(Shared.Config.WebPagesFolderPath);
@@ -600,7 +600,7 @@ namespace BribeRen.Communication {
 				}
 			}
 
-			return url;
+			return pendingVersion;
 		}
 
 
@@ -617,10 +617,7 @@ namespace BribeRen.Communication {
 		public static void BestellfixLogin(Action<BestellfixLoginResult, Dictionary<string, object>, string> resultCallback, string username = null, string password = null) {
 
 			string url = new Uri(TorberioBaseUrlToClient, BestellfixLoginUrl).ToString();
-			var content = new Dictionary<string, object>();
-			string user = username;
-			string pass = password;
-			content = CreateBestellfixJsonRequestContentWithEntries(user, pass, Shared.Config.TorberioAppToken);
+			var content = CreateBestellfixJsonRequestContentWithEntries(username, password, Shared.Config.TorberioAppToken);
             string serializedContent = Json.Serialize(content);
 			Log.WriteLine(string.Format("{0} {1}: {2}", url, PostMethod, SerializedJsonRequestContentWithHiddenData(content)));
 

@@ -9,7 +9,7 @@ namespace BribeRen.Model
 
         public bool AdditionalContent { get; set; }
 
-        public static new Category Parse(Dictionary<string, dynamic> jsonDict)
+        public static Category Parse(Dictionary<string, dynamic> jsonDict)
         {
             var item = new Category()
             {

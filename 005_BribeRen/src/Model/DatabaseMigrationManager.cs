@@ -38,9 +38,9 @@ namespace BribeRen.Model
             FilterMigrations(databaseVersion);
 
             Database.Connection.BeginTransaction();
-            foreach (var Migration in migrations)
+            foreach (var migration in migrations)
             {
-                Migration.execute();
+                migration.execute();
             }
             migrations.Clear();
             Database.Connection.Commit();

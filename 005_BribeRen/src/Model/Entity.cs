@@ -20,7 +20,7 @@ namespace BribeRen.Model
         public static Entity getEntity(string id)
         {
             long key = id.ParseInt64OrDefault();
-            return (Entity)Database.GetEntityWithKey<Asset>(key) ?? (Entity)Database.GetEntityWithKey<Category>(key)
+            return Database.GetEntityWithKey<Asset>(key) ?? Database.GetEntityWithKey<Category>(key)
                 ?? (Entity)Database.GetEntityWithKey<Product>(key) ?? Database.GetEntityWithKey<Item>(key);
         }
 
@@ -56,18 +56,18 @@ namespace BribeRen.Model
 
         public static IEnumerable<T> ParseToEnumerable<T>(dynamic jsonList) where T : Entity
         {
-            foreach (dynamic jsonProducer in Json.Enumerate<Dictionary<string, dynamic>>(jsonList))
+            foreach (dynamic jsonEntity in Json.Enumerate<Dictionary<string, dynamic>>(jsonList))
             {
-                yield return Parse<T>(jsonProducer);
+                yield return Parse<T>(jsonEntity);
             }
         }
 
         public static List<T> ParseToList<T>(dynamic jsonList) where T : Entity
         {
             List<T> list = new List<T>();
-            foreach (dynamic jsonProducer in ParseToEnumerable<T>(jsonList))
+            foreach (dynamic entity in ParseToEnumerable<T>(jsonList))
             {
-                list.Add(jsonProducer);
+                list.Add(entity);
             }
             return list;
         }

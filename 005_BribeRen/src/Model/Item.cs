@@ -7,7 +7,7 @@ namespace BribeRen.Model
     {
         public long ParentItemId { get; set; }
 
-        public static new Item Parse(Dictionary<string, dynamic> jsonDict)
+        public static Item Parse(Dictionary<string, dynamic> jsonDict)
         {
             var item = new Item()
             {

@@ -77,7 +77,7 @@ namespace BribeRen.UsageTracking
         {
             var request = WebRequest.Create(new Uri(url));
             request.Method = method;
-            request.ContentLength = 0x0;
+            request.ContentLength = 0;
             return request;
         }
     }
