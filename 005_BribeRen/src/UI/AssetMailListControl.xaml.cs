@@ -46,20 +46,18 @@ namespace BribeRen.UI
 			this.Background = myBrush;
 			#endregion
 			#region setup color and layout
-			titleLabel.FontSize = (double)Shared.Dimensions.BreadCrumbFontSize;
+			titleLabel.FontSize = Shared.Dimensions.BreadCrumbFontSize;
 			#endregion
 
 			#region set up inital list content and event handlers
 			this.itemsListBox.SelectionChanged += (sender, args) => {
-				var selectedId = this.itemsListBox.SelectedIndex;
+				var selectedIndex = this.itemsListBox.SelectedIndex;
 
-				if (selectedId >= 0 && selectedId < this.assetMailLists.Count) {
-					var clickedListItem = assetMailLists [selectedId];
+				if (selectedIndex >= 0 && selectedIndex < this.assetMailLists.Count) {
+					var clickedListItem = assetMailLists [selectedIndex];
 
 					if (clickedListItem is AssetMailList) {
-						AssetMailList assetMailList = (AssetMailList)clickedListItem;
-
-						MainWindow.Instance.OpenAssetMailListDetailControl (assetMailList);
+						MainWindow.Instance.OpenAssetMailListDetailControl (clickedListItem);
 					}
 				}
 			
@@ -118,8 +116,8 @@ namespace BribeRen.UI
 			#region update breadcrumb
 			breadCrumbStackPanel.Children.Clear ();
 
-			var titleFreeLocalizedString = StringLocalization.Localized ("AmlRootTitle");
-			titleLabel.Text = titleFreeLocalizedString;
+			var rootTitle = StringLocalization.Localized ("AmlRootTitle");
+			titleLabel.Text = rootTitle;
 
 			breadCrumbStackPanel.Children.Add (titleLabel);
 			#endregion
@@ -136,8 +134,7 @@ namespace BribeRen.UI
 
 				if (itemControl.Item is AssetMailList) { // same as folder
 
-					var assetMailListForBlock = (AssetMailList)itemControl.Item;
-					UpdateListOnAdd (itemControl, assetMailListForBlock);
+					UpdateListOnAdd (itemControl, assetMailList);
 				}
 
 				this.itemsListBox.Items.Add (itemControl);

@@ -75,9 +75,8 @@ namespace BribeRen.UI
             {
                 var itemControl = new AssetMailListItemControl();
                 itemControl.Item = assetMailListAttachment;
-                MailAttachment attachment = itemControl.Item as MailAttachment;
-                addAttachmentSize(attachment);
-                UpdateListOnAdd(itemControl, attachment);
+                addAttachmentSize(assetMailListAttachment);
+                UpdateListOnAdd(itemControl, assetMailListAttachment);
             }
 
             displayAttachmentSizeWarning();
@@ -351,7 +350,7 @@ namespace BribeRen.UI
             Regex re = new Regex("[ ;,\\s]+");
             string result = re.Replace(recipientsString, ";");
 
-            var recipientStrings = result.Split(new char[1]{';'});
+            var recipientStrings = result.Split(';');
             foreach (string emailAddress in recipientStrings)
             {
                 if (emailAddress.Length > 0)

@@ -11,7 +11,7 @@ namespace BribeRen.UI
         private const int GwlStyle = -16,
                           WsMaximizeBox = 0x10000,
                           WsMinimizeBox = 0x20000,
-                          WsIcon = 0x80000,
+                          WsSysMenu = 0x80000,
                           MfByposition = 0x400;
 
         [DllImport("user32.dll")]
@@ -27,7 +27,7 @@ namespace BribeRen.UI
         private static extern IntPtr GetSystemMenu(IntPtr hWnd, bool bRevert);
 
         [DllImport("User32")]
-        private static extern int GetMenuItemCount(IntPtr hWnd);
+        private static extern int GetMenuItemCount(IntPtr hMenu);
 
         public static void HideTitleButtons(this Window window, bool iconButton = true, bool minimizeButton = true, bool maximizeButton = true, bool closeButton = true)
         {
@@ -43,7 +43,7 @@ namespace BribeRen.UI
                     value = value & ~WsMaximizeBox;
 
                 if(iconButton)
-                    value = value & ~WsIcon;
+                    value = value & ~WsSysMenu;
 
                 SetWindowLong(hwnd, GwlStyle, value);
 

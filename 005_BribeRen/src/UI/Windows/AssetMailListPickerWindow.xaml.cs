@@ -45,7 +45,7 @@ namespace BribeRen.UI
 
                   assetMailLists = Database.GetEntitiesInBatches<AssetMailList>().ToList();
 
-                  int? lastSelectedCustomLocalContentFolderId = Database.GetGeneralNullableValue<int>(GeneralValue.Key.LastSelectedAssetMailListPrimaryKey);
+                  int? lastSelectedAssetMailListId = Database.GetGeneralNullableValue<int>(GeneralValue.Key.LastSelectedAssetMailListPrimaryKey);
 
                   listBox.SelectionChanged += (sender, args) =>
                     {
@@ -57,7 +57,7 @@ namespace BribeRen.UI
                       var title = assetMailList.Title;
                       listBox.Items.Add(title);
 
-                      if (lastSelectedCustomLocalContentFolderId.HasValue && (lastSelectedCustomLocalContentFolderId == assetMailList.Id))
+                      if (lastSelectedAssetMailListId.HasValue && (lastSelectedAssetMailListId == assetMailList.Id))
                       {
                           listBox.SelectedItem = title;
                           listBox.Focus();

@@ -34,14 +34,14 @@ namespace BribeRen.UI
                 textBlock.Text = StringLocalization.Localized(textBlock.Text);
 
                 closeButton.Source = Shared.Images.SourceForImageName("btn_close.png");
-                closeButton.MouseDown += delegate (object param0, MouseButtonEventArgs param1)
+                closeButton.MouseDown += delegate
                 {
                     this.Close();
                 };
 
 
                 producerButton.SetupAsTextButton();
-                producerButton.MouseDown += delegate (object param0, MouseButtonEventArgs param1)
+                producerButton.MouseDown += delegate
                 {
                     string destination = (Database.GetCurrentProducer().NullSafe(producer => producer.Email) ?? "");
                     string subject = StringLocalization.Localized("ContactMailSubject");
@@ -54,7 +54,7 @@ namespace BribeRen.UI
 				producerButton.Visibility = (producerButtonEnabled) ? Visibility.Visible : Visibility.Hidden;
 
                 companyButton.SetupAsTextButton();
-                companyButton.MouseDown += delegate (object param0, MouseButtonEventArgs param1)
+                companyButton.MouseDown += delegate
                 {
                     string destination = (StringLocalization.Localized("EmailAdress"));
                     string subject = StringLocalization.Localized("ContactMailSubject");
@@ -66,9 +66,9 @@ namespace BribeRen.UI
 
                 if(!producerButtonEnabled)
                 {
-					Thickness com_margin = this.companyButton.Margin;
-					com_margin.Bottom += Math.Floor(producerButton.Height/3);
-					this.companyButton.Margin = com_margin;
+					Thickness companyButtonMargin = this.companyButton.Margin;
+					companyButtonMargin.Bottom += Math.Floor(producerButton.Height/3);
+					this.companyButton.Margin = companyButtonMargin;
 					textBlock.Height += (producerButton.Height/2);
 				}
             };

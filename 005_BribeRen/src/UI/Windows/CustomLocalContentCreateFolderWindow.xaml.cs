@@ -58,7 +58,7 @@ namespace BribeRen.UI
 
                 folderNameTextBox.KeyDown += (sender, args) =>
                 {
-                    if (((args.Key == Key.Return) || (args.Key == Key.Return)) && okButton.IsEnabled)
+                    if (((args.Key == Key.Enter) || (args.Key == Key.Return)) && okButton.IsEnabled)
                     {
                         DialogResult = true;
                     }

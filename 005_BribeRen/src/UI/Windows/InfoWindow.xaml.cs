@@ -38,8 +38,7 @@ namespace BribeRen.UI {
                 this.HideTitleButtons(iconButton: true, minimizeButton: true, maximizeButton: true, closeButton: true);
             };
             this.Closing += delegate(object sender, System.ComponentModel.CancelEventArgs args) {
-                var mainWindow = MainWindow.Instance;
-                mainWindow.NextDialogToOpen = null;
+                MainWindow.Instance.NextDialogToOpen = null;
             };
 
             versionLabel.FontSize = Shared.Dimensions.GeneralTextFontSize;
@@ -115,8 +114,8 @@ namespace BribeRen.UI {
         }
 
         private void SetupWebView() {
-            Grid.SetRow(browser, (int)2);
-            Grid.SetColumn(browser, (int)1);
+            Grid.SetRow(browser, 2);
+            Grid.SetColumn(browser, 1);
 
             browser.Margin = new Thickness(1);
             grid.Children.Add(browser);

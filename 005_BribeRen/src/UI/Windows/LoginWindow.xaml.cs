@@ -228,9 +228,9 @@ namespace BribeRen.UI
                                     message += Environment.NewLine + Environment.NewLine + "ClientUpdateAvailableDialogMessageWipeAddition".Localized();
                                 }
 
-                                MessageBoxResult result2 = MessageBox.Show(message, title, MessageBoxButton.YesNo, MessageBoxImage.Question);
+                                MessageBoxResult clientUpdateResult = MessageBox.Show(message, title, MessageBoxButton.YesNo, MessageBoxImage.Question);
 
-                                if (result2 == MessageBoxResult.Yes)
+                                if (clientUpdateResult == MessageBoxResult.Yes)
                                 {
                                     DownloadOperationList.Clear();
                                     DownloadOperationList.Add(downloadInfo.Value);
@@ -282,9 +282,9 @@ namespace BribeRen.UI
 
                             if (clientUpdateAvailableResult == Communicator.ClientUpdateCheckResult.UpdateAvailable)
                             {
-                                MessageBoxResult result2 = MessageBox.Show(message, "", MessageBoxButton.YesNo, MessageBoxImage.Question);
+                                MessageBoxResult clientUpdateResult = MessageBox.Show(message, "", MessageBoxButton.YesNo, MessageBoxImage.Question);
 
-                                if (result2 == MessageBoxResult.Yes)
+                                if (clientUpdateResult == MessageBoxResult.Yes)
                                 {
                                     DownloadOperationList.Add(downloadInfo.Value);
 
@@ -509,17 +509,17 @@ namespace BribeRen.UI
             {
                 if(agbToConfirm)
                 {
-                    AGBWindow nagbWindow = new AGBWindow();
-                    nagbWindow.WindowToOpenOnAccept = new UpdateAvailableWindow();
+                    AGBWindow agbWindow = new AGBWindow();
+                    agbWindow.WindowToOpenOnAccept = new UpdateAvailableWindow();
 
                     if (fromBackground)
                     {
-                        nagbWindow.ShowDialog(MainWindow.Instance);
+                        agbWindow.ShowDialog(MainWindow.Instance);
                         MainWindow.Instance.OpenNextDialog();
                     }
                     else
                     {
-                        MainWindow.Instance.NextDialogToOpen = nagbWindow;
+                        MainWindow.Instance.NextDialogToOpen = agbWindow;
                         Close();
                     }
                 }

@@ -99,7 +99,7 @@ namespace BribeRen.UI
                 try
                 {
                     ServicePointManager.ServerCertificateValidationCallback =
-                        delegate (Object param0, X509Certificate param1, X509Chain param2, SslPolicyErrors param3)
+                        delegate (Object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
                         {
                             return true;
                         };
@@ -295,15 +295,15 @@ namespace BribeRen.UI
 
         private void saveSketch(string fileName, string base64param)
         {
-            var directoryInfo = ProducerHelpImagesAbsolutePath;
-            var fullFileName = Path.GetFullPath(Path.Combine(directoryInfo, fileName));
+            var directoryPath = ProducerHelpImagesAbsolutePath;
+            var fullFileName = Path.GetFullPath(Path.Combine(directoryPath, fileName));
 
-            if (!fullFileName.StartsWith(directoryInfo)) {
+            if (!fullFileName.StartsWith(directoryPath)) {
                 return;
             }
 
-            if (!new DirectoryInfo(directoryInfo).Exists) {
-                Directory.CreateDirectory(directoryInfo);
+            if (!new DirectoryInfo(directoryPath).Exists) {
+                Directory.CreateDirectory(directoryPath);
             }
 
             if (base64param.IsNullOrWhiteSpace()) {
@@ -331,10 +331,10 @@ namespace BribeRen.UI
 
         private void deletePhoto(string fileName)
         {
-            var directoryInfo = ProducerHelpImagesAbsolutePath;
-            var fullFileName = Path.GetFullPath(Path.Combine(directoryInfo, fileName));
+            var directoryPath = ProducerHelpImagesAbsolutePath;
+            var fullFileName = Path.GetFullPath(Path.Combine(directoryPath, fileName));
 
-            if (!fullFileName.StartsWith(directoryInfo)) {
+            if (!fullFileName.StartsWith(directoryPath)) {
                 return;
             }
 

@@ -139,13 +139,13 @@ namespace BribeRen.UI
         void GetMD5Checksum()
         {
             dynamic asset = RequestOptions.GetOrDefault("asset", null);
-            Action meh = () =>
+            Action closeWindow = () =>
             {
                 Closable = true;
                 Close();
                 return;
             };
-            AssetManager.GetMD5Checksum(asset, meh);
+            AssetManager.GetMD5Checksum(asset, closeWindow);
         }
 
         bool Closable { get; set; }

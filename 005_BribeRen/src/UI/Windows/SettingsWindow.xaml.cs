@@ -35,9 +35,9 @@ namespace BribeRen.UI
 
             updateCheckProgressBar.Visibility = Visibility.Hidden;
 
-            SourceInitialized += (param0, param1) => this.HideTitleButtons(true, true, true, true);
+            SourceInitialized += (sender, args) => this.HideTitleButtons(true, true, true, true);
 
-            Loaded += (param0, param1) =>
+            Loaded += (sender, args) =>
             {
                 if (Session.LoggedInAsDefaultUser() && Shared.Config.LogoutYieldsDefaultUser)
                 {
@@ -57,14 +57,14 @@ namespace BribeRen.UI
             Closing += (sender, args) => { args.Cancel = RequestPending; };
 
             closeButton.Source = Shared.Images.SourceForImageName("btn_close.png");
-            closeButton.MouseDown += (param0, param1) => Close();
+            closeButton.MouseDown += (sender, args) => Close();
 
 
-            var active = Session.BackgroundLoginRunning ? false : true;
+            var active = !Session.BackgroundLoginRunning;
             updateButton.IsEnabled = active;
             updateButton.Opacity = active ? 1 : 0.5;
             updateButton.Source = Shared.Images.SourceForImageName("btn_update.png");
-            updateButton.MouseDown += (param0, param1) =>
+            updateButton.MouseDown += (sender, args) =>
             {
                 HandleUpdateButton();
             };
@@ -74,23 +74,23 @@ namespace BribeRen.UI
             updateLabel.Foreground = Shared.Colors.textColorSecondary.ToSolidColorBrush();
             updateLabel.FontSize = Shared.Dimensions.ButtonFontSize;
             updateLabel.Content = (updateLabel.Content as string).Localized();
-            updateLabel.MouseDown += (param0, param1) => HandleUpdateButton();
+            updateLabel.MouseDown += (sender, args) => HandleUpdateButton();
 
             contactButton.Source = Shared.Images.SourceForImageName("btn_contact.png");
-            contactButton.MouseDown += (param0, param1) => HandleContactButton();
+            contactButton.MouseDown += (sender, args) => HandleContactButton();
 
             contactLabel.Foreground = Shared.Colors.textColorSecondary.ToSolidColorBrush();
             contactLabel.FontSize = Shared.Dimensions.ButtonFontSize;
             contactLabel.Content = (contactLabel.Content as string).Localized();
-            contactLabel.MouseDown += (param0, param1) => HandleContactButton();
+            contactLabel.MouseDown += (sender, args) => HandleContactButton();
 
             infoButton.Source = Shared.Images.SourceForImageName("btn_info.png");
-            infoButton.MouseDown += (param0, param1) => HandleInfoButton();
+            infoButton.MouseDown += (sender, args) => HandleInfoButton();
 
             infoLabel.Foreground = Shared.Colors.textColorSecondary.ToSolidColorBrush();
             infoLabel.FontSize = Shared.Dimensions.ButtonFontSize;
             infoLabel.Content = (infoLabel.Content as string).Localized();
-            infoLabel.MouseDown += (param0, param1) => HandleInfoButton();
+            infoLabel.MouseDown += (sender, args) => HandleInfoButton();
 
             resultInfoText.FontSize = Shared.Dimensions.GeneralTextFontSize;
 
@@ -101,19 +101,19 @@ namespace BribeRen.UI
             }
 
             if (Shared.Config.UserCanLogout)
-                logoutButton.MouseDown += (param0, param1) => HandleLogoutButton();
+                logoutButton.MouseDown += (sender, args) => HandleLogoutButton();
             else
                 logoutButton.Visibility = Visibility.Hidden;
 
             quitAppButton.SetupAsTextButton();
-            quitAppButton.MouseDown += (param0, param1) => Application.Current.Shutdown();
+            quitAppButton.MouseDown += (sender, args) => Application.Current.Shutdown();
 
             updateCheckProgressBar.Foreground = Shared.Colors.textColorSecondary.ToSolidColorBrush();
 
             UpdateInfoColor = Shared.Colors.textColorPrimary;
             var defaultValue = new DateTime(0, DateTimeKind.Utc);
 
-            DateTime bfUpdeteLocalDate = Database.GetLastUpdateBestellfix().ToLocalTime();
+            DateTime bestellfixUpdateLocalDate = Database.GetLastUpdateBestellfix().ToLocalTime();
             DateTime expertUpdateLocalDate = Database.GetGeneralNullableValue<DateTime>(GeneralValue.Key.LastExpertUpdate) ?? defaultValue;
             DateTime updateLocalDate = Database.GetGeneralNullableValue<DateTime>(GeneralValue.Key.LastUpdate) ?? defaultValue;
             string noData = "NoDataMessage".Localized();
@@ -121,7 +121,7 @@ namespace BribeRen.UI
             string formatString = "dd.MM.yyyy, HH:mm:ss";
             string staticMediaDataDate = updateLocalDate == defaultValue ? noData : updateLocalDate.ToString(formatString);
             string expertDataDate = expertUpdateLocalDate == defaultValue ? noData : expertUpdateLocalDate.ToString(formatString);
-            string bestellfixDataDate = bfUpdeteLocalDate == defaultValue ? noData : bfUpdeteLocalDate.ToString(formatString);
+            string bestellfixDataDate = bestellfixUpdateLocalDate == defaultValue ? noData : bestellfixUpdateLocalDate.ToString(formatString);
 
             updateInfoText.Text = String.Format("Version: {0}\nStand Mediathek: {1}\nStand Variantenfinder: {2}\nStand Bestellfix: {3}",
                 Shared.Config.VersionToDisplayInUI, staticMediaDataDate, expertDataDate, bestellfixDataDate);
@@ -264,8 +264,8 @@ namespace BribeRen.UI
                                     if (clientUpdateResult == MessageBoxResult.Yes)
                                     {
                                         DownloadOperationList.Add(downloadInfo.Value);
-                                        var client = new UpdatingWindow { DownloadPurpose = UpdatingWindow.Purpose.UpdateClient };
-                                        client.ShowDialog(this);
+                                        var updatingWindow = new UpdatingWindow { DownloadPurpose = UpdatingWindow.Purpose.UpdateClient };
+                                        updatingWindow.ShowDialog(this);
                                     }
                                 }
                                 else
@@ -322,7 +322,7 @@ namespace BribeRen.UI
                             Session.ExpertUpdateAvailable = true;
                             updateExpertSuccessful = true;
                         }
-                        updateAnyway = updateAnyway ? true : updateExpertSuccessful; 
+                        updateAnyway = updateAnyway || updateExpertSuccessful; 
                         checkBestellfixUpdate(updateAnyway); 
                     }
                     else

@@ -104,7 +104,7 @@ namespace BribeRen.UI
             titleLabel.Content = StringLocalization.Localized(titleLabel.Content as string);
             titleLabel.FontSize = Shared.Dimensions.ModalWindowTitleFontSize;
 
-            SourceInitialized += (param0, param1) =>
+            SourceInitialized += (sender, args) =>
              {
                  WindowExtensions.HideTitleButtons(this);
              };
@@ -112,8 +112,8 @@ namespace BribeRen.UI
             _dots = new Ellipse[NumberOfDots];
 
             LabelSetupAsTextButton.SetupAsTextButton(cancelButton);
-            cancelButton.MouseDown += (param0, param1) => { HandleCancelButton(); };
-            Loaded += (param0, param1) =>
+            cancelButton.MouseDown += (sender, args) => { HandleCancelButton(); };
+            Loaded += (sender, args) =>
             {
                 AddProgressCircle();
                 Message = null;
