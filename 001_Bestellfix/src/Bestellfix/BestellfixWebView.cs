@@ -89,8 +89,8 @@ namespace Prinotor.Bestellfix
 
             JavascriptMessage += (sender, e) =>
 			{
-                JSValue arg1 = e.Arguments[0];
-                Log.WriteLine(arg1.ToString(), 0);
+                JSValue message = e.Arguments[0];
+                Log.WriteLine(message.ToString(), 0);
 			};
 		}
 
