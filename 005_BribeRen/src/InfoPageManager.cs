@@ -32,10 +32,10 @@ namespace BribeRen
 					result = htmlFileInfo.FullName;
 				}
 				else {
-					var htmlFileInfo2 = new System.IO.FileInfo(Shared.Config.InfoHtmlFileName);
+					var defaultHtmlFileInfo = new System.IO.FileInfo(Shared.Config.InfoHtmlFileName);
 
-					if (htmlFileInfo2.Exists) {
-						result = htmlFileInfo2.FullName;
+					if (defaultHtmlFileInfo.Exists) {
+						result = defaultHtmlFileInfo.FullName;
 					}
 				}
 			}
