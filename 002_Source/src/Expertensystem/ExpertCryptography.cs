@@ -26,13 +26,13 @@ namespace Prinotor.Expertensystem
             email = Session.User;
             if (email == null)
             {
-                string savedEmail;
+                string savedUser;
                 string savedPassword;
                 string savedProducerGuid;
-                string savedToken;
-                DateTime? savedTokenExpiryDate;
-                Session.LoadCredentials(out savedEmail, out savedPassword, out savedProducerGuid, out savedToken, out savedTokenExpiryDate);
-                email = savedEmail;
+                string savedBestellfixToken;
+                DateTime? savedBestellfixTokenExpiryDate;
+                Session.LoadCredentials(out savedUser, out savedPassword, out savedProducerGuid, out savedBestellfixToken, out savedBestellfixTokenExpiryDate);
+                email = savedUser;
             }
 
 
